@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class ConfigBehaviour : MonoBehaviour {
+
+    public abstract void Configure();
+}

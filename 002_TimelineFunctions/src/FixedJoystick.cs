@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base Joystick behaviour unchanged; nothing is overridden.
+/// </summary>
+public class FixedJoystick : Joystick
+{
+}

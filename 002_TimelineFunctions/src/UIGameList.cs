@@ -1,0 +1,11 @@
+using UnityEngine;
+using Doozy.Engine.Extensions;
+using Nakama.TinyJson;
+using TMPro;
+
+/// <summary>
+/// No members, so this component adds no behaviour to its object.
+/// </summary>
+public class UIGameList : MonoBehaviour
+{
+}
