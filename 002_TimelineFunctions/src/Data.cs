@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using Nakama;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 [Serializable]
 public class GameConfigData

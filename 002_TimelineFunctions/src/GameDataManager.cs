@@ -140,12 +140,12 @@ public class GameDataManager : Singleton<GameDataManager>
 
     public async Task ReadDataFromServer(string Collection, string Key, object obj)
     {
-        var readResult = await NakamaManager.Instance.Client.ReadStorageObjectsAsync(NakamaManager.Instance.Session, new StorageObjectId
+        var readResult = await NakamaManager.Instance.Client.ReadStorageObjectsAsync(NakamaManager.Instance.Session, new[] { new StorageObjectId
         {
             Collection = Collection,
             Key = Key,
             UserId = NakamaManager.Instance.Session.UserId,
-        });
+        } });
         var objEnum = readResult.Objects.GetEnumerator();
         if (objEnum.MoveNext())
         {
@@ -160,12 +160,12 @@ public class GameDataManager : Singleton<GameDataManager>
             return null;
         }
         string v = JsonUtility.ToJson(obj);
-        return await NakamaManager.Instance.Client.WriteStorageObjectsAsync(NakamaManager.Instance.Session, new WriteStorageObject
+        return await NakamaManager.Instance.Client.WriteStorageObjectsAsync(NakamaManager.Instance.Session, new[] { new WriteStorageObject
         {
             Collection = Collection,
             Key = Key,
             Value = v,
-        });
+        } });
     }
 
     public bool IsOwnedProduct(string id)

@@ -18,7 +18,7 @@ public static class GameUtil
         return BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0);
     }
 
-    public static string GetTranslation(string Term, params object[] args)
+    public static string GetTranslation(this string Term, params object[] args)
     {
         if (LocalizationManager.TryGetTranslation(Term, out string translation))
         {

@@ -414,6 +414,12 @@ public class NakamaFxxker : MonoBehaviour
         if (otherFxxker != null)
         {
             SetLastTouchUnitId(otherFxxker.unit.unitId);
+            // The local player's touches save the game moment for sharing, at most once a second.
+            if (unit.isOwner && Time.time - captureTime >= 1)
+            {
+                captureTime = Time.time;
+                Singleton<ShareManager>.Instance.SaveGameMomentScreenshot();
+            }
         }
 
         // A touch makes the next isNeedSend pass immediately.
@@ -435,7 +441,7 @@ public class NakamaFxxker : MonoBehaviour
         // Only the owner's unit records game-over stats and raises GameOver.
         if (unit.isOwner)
         {
-            Singleton<GameDataManager>.Instance.gameOver = new GameOverData { game_type = Singleton<MatchCommunicationManager>.Instance.mode.modeName, time = surviveTime, watchAd = 0, score = score.score, kill = score.kill,rank =score.rank };
+            Singleton<GameDataManager>.Instance.gameOver = new GameOverData { game_type = Singleton<MatchCommunicationManager>.Instance.mode.modeName, time = surviveTime, needWatchAd = needShowAds, watchAd = 0, score = score.score, kill = score.kill,rank =score.rank };
             GameEventMessage.SendEvent("GameOver");
         }
         MessageBroker.Default.Publish(("OnDestroy", this.name));

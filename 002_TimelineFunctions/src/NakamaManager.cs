@@ -122,10 +122,10 @@ public class NakamaManager : Singleton<NakamaManager>
     {
         Log("createWebSocket======");
 
-        // The old socket is disposed, and the new one gets fresh handlers.
+        // The old socket is closed, and the new one gets fresh handlers.
         if (_socket != null)
         {
-            _socket.Dispose();
+            await _socket.CloseAsync();
         }
         _socket = _client.NewSocket();
 
@@ -255,7 +255,6 @@ public class NakamaManager : Singleton<NakamaManager>
         if (_socket != null)
         {
             await _socket.CloseAsync();
-            _socket.Dispose();
             _socket = null;
         }
         OnSocketConnected = null;

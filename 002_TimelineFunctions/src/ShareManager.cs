@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EasyMobile;
 using EasyMobile.Internal;
 using UnityEngine;
-using Utils;
 
 public class ShareManager : Singleton<ShareManager>
 {

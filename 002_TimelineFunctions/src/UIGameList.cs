@@ -1,5 +1,4 @@
 using UnityEngine;
-using Doozy.Engine.Extensions;
 using Nakama.TinyJson;
 using TMPro;
 

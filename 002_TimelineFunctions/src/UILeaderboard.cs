@@ -12,7 +12,7 @@ public class UILeaderboard : MonoBehaviour {
 
     public async void UpdateData(string leaderboardId) {
         // Fetches at most 100 records, with no owner filter and no cursor.
-        var result = await Singleton<NakamaManager>.Instance.Client.ListLeaderboardRecordsAsync(Singleton<NakamaManager>.Instance.Session, leaderboardId, null, 100, null);
+        var result = await Singleton<NakamaManager>.Instance.Client.ListLeaderboardRecordsAsync(Singleton<NakamaManager>.Instance.Session, leaderboardId, null, null, 100, null);
         // The result is applied only to the entry whose configured id matches. An unknown id
         // discards it.
         UILeaderboardData data = allLeaderboardList.Find(x => leaderboardId.Equals(x.getLeaderboardId()));

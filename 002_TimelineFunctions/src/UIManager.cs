@@ -5,7 +5,6 @@ using DG.Tweening;
 using UnityEngine.UI;
 using ZXing;
 using ZXing.QrCode;
-using Utils;
 public class UIManager : Singleton<UIManager>
 {
     #region ShowInfo Name

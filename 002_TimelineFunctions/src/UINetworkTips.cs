@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using DG.Tweening.Plugins;
 
 public class UINetworkTips : MonoBehaviour {
     public UIPopup popup;
@@ -56,6 +55,14 @@ public class UINetworkTips : MonoBehaviour {
     }
 
 
+    /// <summary>
+    /// Adds one more dot to the popup's text on each call, up to three, then starts over.
+    /// </summary>
     public void ChangeText() {
+        if (index < 0) {
+            baseText = text.text;
+        }
+        index = (index + 1) % 4;
+        text.text = baseText + new string('.', index);
     }
 }

@@ -18,7 +18,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D.TimelineFunctions
 
                 if (Application.isPlaying && _currentTime <= behaviour.ClipStartTime && globalTime > behaviour.ClipStartTime)
                 {
-                    if (behaviour.action == PC2DAddOrRemoveCameraTargetBehaviour.ActionType.AddCameraTarget)
+                    if (behaviour.action == PC2DAddOrRemoveCameraTarget.Add)
                     {
                         ProCamera2D.Instance.AddCameraTarget(behaviour.cameraTarget);
                     }

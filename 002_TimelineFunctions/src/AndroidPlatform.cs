@@ -1,0 +1,6 @@
+public enum AndroidPlatform
+{
+    Googleplay,
+    Taptap,
+    mainland,
+}

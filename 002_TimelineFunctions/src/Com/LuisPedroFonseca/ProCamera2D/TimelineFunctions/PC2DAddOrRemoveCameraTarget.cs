@@ -1,0 +1,8 @@
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    public enum PC2DAddOrRemoveCameraTarget
+    {
+        Add,
+        Remove,
+    }
+}
