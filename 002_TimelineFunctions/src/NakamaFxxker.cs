@@ -156,7 +156,7 @@ public class NakamaFxxker : MonoBehaviour
         GameUtil.GetCopyOf(gameObject.GetComponent<SpriteRenderer>(), newPattern.GetComponent<SpriteRenderer>());
         GameUtil.GetCopyOf(gameObject.GetComponent<Rigidbody2D>(), newPattern.GetComponent<Rigidbody2D>());
         GameUtil.GetCopyOf(gameObject.GetComponent<PolygonCollider2D>(), newPattern.GetComponent<PolygonCollider2D>());
-        Transform[] sourceTransforms = GameUtil.getAllChildren(newPattern.transform);
+        var sourceTransforms = GameUtil.getAllChildren(newPattern.transform);
         foreach (Transform child in sourceTransforms)
         {
             // Children are reparented before Destroy; otherwise they would be destroyed with the

@@ -5,6 +5,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
+    [Serializable]
     public struct Color
     {
         public float r, g, b, a;
@@ -21,6 +22,7 @@ namespace UnityEngine
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
+    [Serializable]
     public struct Color32
     {
         public byte r, g, b, a;

@@ -5,6 +5,7 @@ using MessagePack;
 namespace UnityEngine
 {
     [MessagePackObject]
+    [Serializable]
     public struct Quaternion
     {
         [Key(0)] public float x;

@@ -1,6 +1,9 @@
 // Stand-in for Unity's UnityEngine.Rect.
+using System;
+
 namespace UnityEngine
 {
+    [Serializable]
     public struct Rect
     {
         public float x, y, width, height;

@@ -5,6 +5,7 @@ using MessagePack;
 namespace UnityEngine
 {
     [MessagePackObject]
+    [Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
         [Key(0)] public float x;
@@ -40,6 +41,7 @@ namespace UnityEngine
     }
 
     [MessagePackObject]
+    [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
         [Key(0)] public float x;

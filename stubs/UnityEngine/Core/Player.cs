@@ -1,0 +1,80 @@
+// Stand-in for the Unity player itself: the driver that the start program and the tests use to run frames.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.StandIn
+{
+    public static class Player
+    {
+        public static void Reset(string persistentDataPath, int screenWidth = 1080, int screenHeight = 1920, string version = "1.0.0")
+        {
+            Engine.Reset();
+            Directory.CreateDirectory(persistentDataPath);
+            Application.persistentDataPath = persistentDataPath;
+            Application.version = version;
+            Screen.width = screenWidth;
+            Screen.height = screenHeight;
+            SystemInfo.m_DeviceId = null;
+            PlayerPrefs.Load();
+        }
+
+        public static string DeviceUniqueIdentifier { get => SystemInfo.deviceUniqueIdentifier; set => SystemInfo.SetDeviceId(value); }
+
+        public static void RegisterScene(string name, Action build) => Engine.sceneBuilders[name] = build;
+        public static void RegisterResource(string path, Object asset) => Engine.resources[path] = asset;
+
+        public static GameObject BuildAsset(Func<GameObject> build)
+        {
+            Engine.buildingAsset++;
+            try
+            {
+                return build();
+            }
+            finally
+            {
+                Engine.buildingAsset--;
+            }
+        }
+
+        public static void LoadScene(string name)
+        {
+            AsyncOperation op = SceneManager.LoadSceneAsync(name, LoadSceneMode.Single) ?? throw new ArgumentException("Scene not registered: " + name);
+            while (!op.isDone) Frame();
+        }
+
+        public static void Frame(float deltaTime = 1f / 60f) => Engine.Frame(deltaTime);
+
+        public static bool RunUntil(Func<bool> condition, float timeoutSeconds = 10f)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > timeoutSeconds) return condition();
+                Frame();
+                Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        public static void RunFor(float gameSeconds)
+        {
+            for (int i = (int)Math.Round(gameSeconds * 60); i > 0; i--)
+            {
+                Frame();
+                Thread.Sleep(1);
+            }
+        }
+
+        public static void PressKey(KeyCode key) => Engine.keysPressed.Add(key);
+        public static void SendApplicationPause(bool paused) => Engine.SendToAll(cb => cb.Pause, new object[] { paused });
+        public static void SendApplicationFocus(bool focused) => Engine.SendToAll(cb => cb.Focus, new object[] { focused });
+        public static void SendApplicationQuit() => Engine.SendToAll(cb => cb.Quit, null);
+        public static bool QuitRequested => Engine.quitRequested;
+        public static IEnumerable<GameObject> SceneObjects => Engine.AllObjects(false).ToArray();
+    }
+}

@@ -1,0 +1,178 @@
+// Stand-in for Unity's textures, sprites, cameras and renderers (pixels kept in memory, nothing drawn).
+using System.IO;
+using StbImageSharp;
+using StbImageWriteSharp;
+
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5,
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        // Row 0 is the bottom row, as in Unity.
+        internal Color32[] pixels;
+
+        public TextureFormat format { get; private set; }
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            Resize(width, height, textureFormat);
+        }
+
+        internal void Resize(int w, int h, TextureFormat f)
+        {
+            width = w;
+            height = h;
+            format = f;
+            pixels = new Color32[w * h];
+        }
+
+        // Coordinates wrap, as with the default Repeat wrap mode.
+        public Color GetPixel(int x, int y)
+        {
+            Color32 c = pixels[Wrap(y, height) * width + Wrap(x, width)];
+            if (format == TextureFormat.RGB24)
+                c.a = 255;
+            return c;
+        }
+
+        static int Wrap(int v, int n) => ((v % n) + n) % n;
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < width && y < height)
+                pixels[y * width + x] = color;
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            if (colors.Length != pixels.Length)
+                throw new System.ArgumentException("SetPixels32 called with invalid number of pixels in the array");
+            colors.CopyTo(pixels, 0);
+        }
+
+        // The pixels live on the CPU side only; nothing to upload.
+        public void Apply() { }
+    }
+
+    public static class ImageConversion
+    {
+        public static byte[] EncodeToPNG(this Texture2D tex)
+        {
+            bool rgb = tex.format == TextureFormat.RGB24;
+            int n = rgb ? 3 : 4, w = tex.width, h = tex.height;
+            var data = new byte[w * h * n];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    Color32 c = tex.pixels[(h - 1 - y) * w + x];
+                    int i = (y * w + x) * n;
+                    data[i] = c.r; data[i + 1] = c.g; data[i + 2] = c.b;
+                    if (!rgb)
+                        data[i + 3] = c.a;
+                }
+            using var ms = new MemoryStream();
+            new ImageWriter().WritePng(data, w, h, rgb ? StbImageWriteSharp.ColorComponents.RedGreenBlue : StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
+            return ms.ToArray();
+        }
+
+        // Replaces the texture's size and pixels with the image's: PNG as ARGB32, JPG as RGB24.
+        public static bool LoadImage(this Texture2D tex, byte[] data)
+        {
+            ImageResult img;
+            try
+            {
+                img = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            }
+            catch
+            {
+                return false;
+            }
+            bool jpg = data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8;
+            int w = img.Width, h = img.Height;
+            tex.Resize(w, h, jpg ? TextureFormat.RGB24 : TextureFormat.ARGB32);
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    int i = (y * w + x) * 4;
+                    tex.pixels[(h - 1 - y) * w + x] = new Color32(img.Data[i], img.Data[i + 1], img.Data[i + 2], img.Data[i + 3]);
+                }
+            return true;
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        public static RenderTexture active { get; set; }
+
+        public RenderTexture(int width, int height, int depth)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public class Camera : Behaviour
+    {
+        public RenderTexture targetTexture { get; set; }
+        public float orthographicSize { get; set; } = 5;
+
+        // The first active, enabled camera tagged MainCamera, else the first active, enabled camera.
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (var cam in FindObjectsOfType<Camera>())
+                {
+                    if (!cam.isActiveAndEnabled)
+                        continue;
+                    if (cam.gameObject.CompareTag("MainCamera"))
+                        return cam;
+                    if (first == null)
+                        first = cam;
+                }
+                return first;
+            }
+        }
+
+        // Nothing is drawn.
+        public void Render() { }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+}
