@@ -1,5 +1,4 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour (lifecycle is driven by Engine).
-using System;
 using System.Collections;
 
 namespace UnityEngine

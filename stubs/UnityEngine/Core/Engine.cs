@@ -462,9 +462,9 @@ namespace UnityEngine
 
         static void UnloadScene(SceneData s)
         {
-            foreach (GameObject root in s.roots.ToArray()) DestroyNow(root);
             scenes.Remove(s);
             if (activeScene == s) activeScene = scenes.FirstOrDefault();
+            foreach (GameObject root in s.roots.ToArray()) DestroyNow(root);
         }
 
         // ---- frame ----

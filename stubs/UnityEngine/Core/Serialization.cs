@@ -36,7 +36,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType) && t != typeof(MonoBehaviour)
                 && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(ScriptableObject); t = t.BaseType)
             {
-                levels.Insert(0, t.GetFields(Declared).Where(f => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized
+                levels.Insert(0, t.GetFields(Declared).Where(f => !f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)
                     && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)
                         || !json && f.Name.EndsWith(">k__BackingField") && (t.Assembly == engine || t.Assembly.GetName().Name == "Plugins"))
                     && IsSerializable(f.FieldType, json)).ToArray());
