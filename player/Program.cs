@@ -20,6 +20,7 @@ public static class Program
 {
     const string Help = @"commands:
   call <Type> <Method> [args...]   press a UI button: call a method of the active component of that type
+  click <Type> [n]                 click the Button or Toggle on the n-th (0, 1, ...) active object holding that component
   type <Type>.<field> <text>       type into the InputField held in that field
   toggle <Type>.<field> on|off     switch the Toggle held in that field
   popup <Name> <button>            press a button (0, 1, ...) of the open popup of that name
@@ -107,6 +108,11 @@ public static class Program
                     ? (p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, words[i + 3]) : Convert.ChangeType(words[i + 3], p.ParameterType))
                     : p.DefaultValue).ToArray());
                 break;
+            case "click":
+                var holder = UnityEngine.Object.FindObjectsOfType<Component>().Where(c => c.GetType().Name == words[1])
+                    .ElementAt(words.Length > 2 ? int.Parse(words[2]) : 0);
+                ((IPointerClickHandler)holder.GetComponentInChildren<Selectable>()).OnPointerClick(new PointerEventData());
+                break;
             case "type":
                 ((InputField)Field(words[1])).text = line.Substring(line.IndexOf(words[1]) + words[1].Length).Trim();
                 break;
@@ -158,7 +164,7 @@ public static class Program
     {
         foreach (var go in Player.SceneObjects.Where(g => g.activeInHierarchy))
         {
-            var text = go.GetComponent<Text>()?.text ?? go.GetComponent<TMP_Text>()?.text;
+            var text = go.GetComponent<Text>()?.text ?? go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<InputField>()?.text;
             if (!string.IsNullOrEmpty(text) && (go.GetComponent<Behaviour>()?.enabled ?? true))
             {
                 Console.WriteLine("  " + PathOf(go.transform) + ": " + text);

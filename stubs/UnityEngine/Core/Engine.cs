@@ -259,10 +259,19 @@ namespace UnityEngine
             pendingStart.Clear();
             foreach (MonoBehaviour mb in batch)
             {
-                if (mb.destroyed || mb.started || !mb.enableSent) continue;
+                if (mb.destroyed || mb.started || !mb.enableSent || MarkedForDestroy(mb)) continue;
                 mb.started = true;
                 if (Call(mb, CallbacksOf(mb.GetType()).Start) is IEnumerator routine) StartCoroutine(mb, routine);
             }
+        }
+
+        // As in Unity, a behaviour destroyed before its first frame (say, in Awake) never starts.
+        static bool MarkedForDestroy(MonoBehaviour mb)
+        {
+            if (pendingDestroy.Contains(mb)) return true;
+            for (Transform t = mb.transform; t != null; t = t.parent)
+                if (pendingDestroy.Contains(t.gameObject)) return true;
+            return false;
         }
 
         static void Broadcast(Func<Callbacks, MethodInfo> pick, object[] args = null, bool all = false)
