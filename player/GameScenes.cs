@@ -264,6 +264,7 @@ public static class GameScenes
             var fighter = Node("NakamaFxxkerPlayer", null, typeof(Rigidbody2D), typeof(PolygonCollider2D), typeof(SpriteRenderer),
                 typeof(Fxxker), typeof(NakamaFxxker), typeof(Unit), typeof(Smooth.SmoothSyncNakama));
             fighter.tag = "Player";
+            fighter.GetComponent<NakamaFxxker>().canReviveCount = 1;
             return fighter;
         });
     }

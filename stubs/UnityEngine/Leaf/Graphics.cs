@@ -1,7 +1,10 @@
 // Stand-in for Unity's textures, sprites, cameras and renderers (pixels kept in memory, nothing drawn).
+using System;
+using System.Buffers.Binary;
 using System.IO;
+using System.IO.Compression;
+using System.Text;
 using StbImageSharp;
-using StbImageWriteSharp;
 
 namespace UnityEngine
 {
@@ -84,9 +87,44 @@ namespace UnityEngine
                     if (!rgb)
                         data[i + 3] = c.a;
                 }
-            using var ms = new MemoryStream();
-            new ImageWriter().WritePng(data, w, h, rgb ? StbImageWriteSharp.ColorComponents.RedGreenBlue : StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-            return ms.ToArray();
+            // PNG: 8-bit RGB or RGBA rows, each with filter 0, deflated as one IDAT chunk.
+            var rows = new MemoryStream();
+            using (var z = new ZLibStream(rows, CompressionLevel.Fastest, true))
+                for (int y = 0; y < h; y++)
+                {
+                    z.WriteByte(0);
+                    z.Write(data, y * w * n, w * n);
+                }
+            var header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, w);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), h);
+            header[8] = 8;
+            header[9] = (byte)(rgb ? 2 : 6);
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            Chunk(png, "IHDR", header);
+            Chunk(png, "IDAT", rows.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static void Chunk(Stream png, string type, byte[] data)
+        {
+            var body = new byte[4 + data.Length + 4];
+            Encoding.ASCII.GetBytes(type, 0, 4, body, 0);
+            data.CopyTo(body, 4);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 0; i < 4 + data.Length; i++)
+            {
+                crc ^= body[i];
+                for (int k = 0; k < 8; k++)
+                    crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1));
+            }
+            BinaryPrimitives.WriteUInt32BigEndian(body.AsSpan(4 + data.Length), ~crc);
+            var length = new byte[4];
+            BinaryPrimitives.WriteInt32BigEndian(length, data.Length);
+            png.Write(length);
+            png.Write(body);
         }
 
         // Replaces the texture's size and pixels with the image's: PNG as ARGB32, JPG as RGB24.
