@@ -22,7 +22,12 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
-        Player.Reset(DataPath);
+        Start();
+    }
+
+    void Start(string version = "1.0.0")
+    {
+        Player.Reset(DataPath, version: version);
         // Statics that a new player process would start with.
         typeof(GameConfig).GetField("needConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         DontDestroyOnLoadBehaviour.Instance = null;
@@ -30,8 +35,28 @@ public abstract class GameTest : IDisposable
         Player.LoadScene(GameScenes.MainScene);
     }
 
+    /// <summary>
+    /// Ends the game as its process would end, closing its socket, and starts it again on the same
+    /// data folder.
+    /// </summary>
+    protected void Restart(string version = "1.0.0")
+    {
+        Quit();
+        Start(version);
+    }
+
+    void Quit()
+    {
+        var nakama = Find<NakamaManager>();
+        if (nakama != null && nakama.Socket != null)
+        {
+            Task.Run(() => nakama.Socket.CloseAsync()).Wait(2000);
+        }
+    }
+
     public virtual void Dispose()
     {
+        Quit();
         Player.Reset(DataPath);
     }
 
@@ -48,7 +73,8 @@ public abstract class GameTest : IDisposable
     protected void Login()
     {
         Find<UILogin>().Login();
-        Until(() => GameDataManager.Instance.user != null && GameDataManager.Instance.currentProductData.products.Count > 0);
+        Until(() => GameDataManager.Instance.user != null && GameDataManager.Instance.currentProductData.products.Count > 0
+            && NakamaManager.Instance.MatchSocket != null);
         Player.RunFor(0.2f);
     }
 

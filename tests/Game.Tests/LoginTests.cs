@@ -26,15 +26,6 @@ public class LoginTests : GameTest
         base.Dispose();
     }
 
-    void Restart(string version = "1.0.0")
-    {
-        Player.Reset(DataPath, version: version);
-        typeof(GameConfig).GetField("needConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-        DontDestroyOnLoadBehaviour.Instance = null;
-        GameScenes.Register(Server.Host, Server.Port);
-        Player.LoadScene(GameScenes.MainScene);
-    }
-
     static Account ServerAccount()
     {
         lock (Server.State) return Server.State.Accounts[GameDataManager.Instance.user.Id];
