@@ -62,6 +62,13 @@ public abstract class GameTest : IDisposable
 
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
+    /// <summary>
+    /// Waits for a client call made off the main thread, as a second player or a server tool would.
+    /// </summary>
+    protected static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
+
+    protected static void Wait(Func<Task> call) => Task.Run(call).GetAwaiter().GetResult();
+
     protected static void Until(Func<bool> condition, float seconds = 10)
     {
         Assert.True(Player.RunUntil(condition, seconds), "timed out");
@@ -77,6 +84,9 @@ public abstract class GameTest : IDisposable
             && NakamaManager.Instance.MatchSocket != null);
         Player.RunFor(0.2f);
     }
+
+    protected static void Press(string popup, int button) =>
+        Doozy.Engine.UI.UIPopup.VisiblePopups.FindLast(p => p.PopupName == popup).Data.Buttons[button].ExecuteClick();
 
     protected static string Popup(string name)
     {

@@ -19,12 +19,6 @@ public class OnlineTests : GameTest
         base.Dispose();
     }
 
-    static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
-
-    static void Wait(Func<Task> call) => Task.Run(call).GetAwaiter().GetResult();
-
-    static void Press(string popup, int button) => UIPopup.VisiblePopups.FindLast(p => p.PopupName == popup).Data.Buttons[button].ExecuteClick();
-
     // Logs in and switches the lobby's single/multiplayer toggle (first row of the mode list) to online.
     void GoOnline()
     {

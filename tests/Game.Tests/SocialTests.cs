@@ -11,10 +11,6 @@ using Xunit;
 
 public class SocialTests : GameTest
 {
-    static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
-
-    static void Wait(Func<Task> call) => Task.Run(call).GetAwaiter().GetResult();
-
     static readonly Client client = new Client("http", Server.Host, Server.Port, "defaultkey");
 
     static ISession Device() => Wait(() => client.AuthenticateDeviceAsync(Guid.NewGuid().ToString()));

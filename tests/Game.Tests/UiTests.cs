@@ -28,8 +28,6 @@ public class UiTests : GameTest
         Player.RunFor(0.5f);
     }
 
-    static void Press(string popup, int button) => UIPopup.VisiblePopups.FindLast(p => p.PopupName == popup).Data.Buttons[button].ExecuteClick();
-
     static GameObject Go(string name, params Type[] components)
     {
         var go = new GameObject(name);
