@@ -11,16 +11,16 @@ public sealed partial class ServerState
 
     public string Rpc(Account a, string id, string payload)
     {
-        var p = string.IsNullOrWhiteSpace(payload) ? new JsonObject() : JsonNode.Parse(payload) as JsonObject ?? new JsonObject();
+        var p = payload == "" ? new JsonObject() : JsonNode.Parse(payload).AsObject();
         return id switch
         {
             Game + ".load_game_config" => GameConfig.ToJsonString(JsonOptions),
             Game + ".load_product_data" => Products.ToJsonString(JsonOptions),
-            Game + ".change_name" => ChangeName(a, ((string)p["display_name"])?.Trim(), (string)p["lang_tag"]),
+            Game + ".change_name" => ChangeName(a, ((string)p["display_name"])?.Trim()),
             Game + ".buy_product" => BuyProduct(a, (string)p["id"]),
             Game + ".show_result" => Json(GameResult(a, p, false)),
             Game + ".game_over" => Json(GameResult(a, p, true)),
-            Game + ".day_get_gem_count" => Json(new { gold = 0, gem = 0, count = GemsLeft(a) }),
+            Game + ".day_get_gem_count" => CodeData(0, 0, GemsLeft(a)),
             Game + ".day_get_gem" => DayGetGem(a),
             Game + ".enter_code" => EnterCode(a, ((string)p["code"])?.Trim().ToUpperInvariant()),
             Game + ".revive_by_gold" => Json(new { gold = -Charge(a, Gold, (double)GameConfig["revive"]["gold"]) }),
@@ -38,7 +38,7 @@ public sealed partial class ServerState
         {
             throw Refused("Not enough " + currency + ".");
         }
-        a.Wallet[currency] = a.Wallet.GetValueOrDefault(currency) - amount;
+        Credit(a, currency, -amount);
         return amount;
     }
 
@@ -48,9 +48,9 @@ public sealed partial class ServerState
     public List<string> ReadProducts(Account a, string key) =>
         Storage.TryGetValue((Game, key, a.Id), out var o) ? JsonNode.Parse(o.Value)["products"].Deserialize<List<string>>() : new List<string>();
 
-    private void WriteProducts(Account a, string key, List<string> products, int write) => Put(a, Game, key, Json(new { products }), 1, write);
+    private void WriteProducts(Account a, string key, List<string> products, int write) => Put(a, Game, key, Json(new { products }), write);
 
-    private string ChangeName(Account a, string name, string lang)
+    private string ChangeName(Account a, string name)
     {
         if (string.IsNullOrEmpty(name) || name.Length < 4 || name.Length > 8)
         {
@@ -61,8 +61,6 @@ public sealed partial class ServerState
             Charge(a, Gold, (double)GameConfig["change_name_gold"]);
         }
         a.DisplayName = name;
-        a.LangTag = lang ?? a.LangTag;
-        a.UpdateTime = DateTime.UtcNow;
         return "{}";
     }
 
@@ -145,7 +143,7 @@ public sealed partial class ServerState
         var gem = (double)GameConfig["day_get_gem"];
         a.DayGems++;
         Credit(a, Gem, gem);
-        return Json(new { gold = 0, gem, count = GemsLeft(a) });
+        return CodeData(0, gem, GemsLeft(a));
     }
 
     private string EnterCode(Account a, string code)
@@ -158,6 +156,9 @@ public sealed partial class ServerState
         double gold = (double?)reward["gold"] ?? 0, gem = (double?)reward["gem"] ?? 0;
         Credit(a, Gold, gold);
         Credit(a, Gem, gem);
-        return Json(new { gold, gem, count = 0 });
+        return CodeData(gold, gem, 0);
     }
+
+    // The answer that the game reads as GameCodeData.
+    private static string CodeData(double gold, double gem, int count) => Json(new { gold, gem, count });
 }

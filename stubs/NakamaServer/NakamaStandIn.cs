@@ -32,8 +32,6 @@ public sealed class NakamaStandIn : IAsyncDisposable
         return server;
     }
 
-    public Task StopAsync() => app.StopAsync();
-
     public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
 
     public async ValueTask DisposeAsync()
@@ -69,7 +67,7 @@ public sealed class NakamaStandIn : IAsyncDisposable
                 "gamecenter" => (string)body?["player_id"],
                 _ => throw new ApiException(404, 5, "Not found"),
             };
-            var (account, created) = State.Authenticate(kind, id, c.Request.Query["create"] != "false", c.Request.Query["username"]);
+            var (account, created) = State.Authenticate(kind, id);
             return Session(account, created, true);
         }, true);
         Api("POST", "/v2/account/session/refresh", (c, _, body) => Session(State.ValidateToken((string)body?["token"]), false, false), true);
@@ -77,15 +75,13 @@ public sealed class NakamaStandIn : IAsyncDisposable
         Api("POST", "/v2/rpc/{id}", (c, a, body) =>
         {
             var id = (string)c.Request.RouteValues["id"];
-            var payload = body is JsonValue v && v.TryGetValue<string>(out var s) ? s : body?.ToJsonString();
-            return new { id, payload = State.Rpc(a, id, payload) };
+            return new { id, payload = State.Rpc(a, id, (string)body) }; // the client sends the payload as a JSON string
         });
-        Api("POST", "/v2/storage", (c, a, body) => State.ReadStorage(a, body?["object_ids"] as JsonArray));
-        Api("PUT", "/v2/storage", (c, a, body) => State.WriteStorage(a, body?["objects"] as JsonArray));
-        Api("GET", "/v2/leaderboard/{id}", (c, a, body) => State.ListRecords((string)c.Request.RouteValues["id"],
-            c.Request.Query["owner_ids"].ToArray(), Int(c, "limit") ?? 10, c.Request.Query["cursor"]));
+        Api("POST", "/v2/storage", (c, a, body) => State.ReadStorage(a, body["object_ids"].AsArray()));
+        Api("PUT", "/v2/storage", (c, a, body) => State.WriteStorage(a, body["objects"].AsArray()));
+        Api("GET", "/v2/leaderboard/{id}", (c, a, body) => State.ListRecords((string)c.Request.RouteValues["id"], Int(c, "limit") ?? 10));
         Api("POST", "/v2/friend", (c, a, body) => State.AddFriends(a, Users(c)));
-        Api("GET", "/v2/friend", (c, a, body) => State.ListFriends(a, Int(c, "state"), Int(c, "limit") ?? 1000, c.Request.Query["cursor"]));
+        Api("GET", "/v2/friend", (c, a, body) => State.ListFriends(a, Int(c, "limit") ?? 1000));
         Api("DELETE", "/v2/friend", (c, a, body) => State.DeleteFriends(a, Users(c), false));
         Api("POST", "/v2/friend/block", (c, a, body) => State.DeleteFriends(a, Users(c), true));
         Api("GET", "/v2/notification", (c, a, body) => State.ListNotifications(a, Int(c, "limit") ?? 100, c.Request.Query["cacheable_cursor"]));
@@ -130,7 +126,7 @@ public sealed class NakamaStandIn : IAsyncDisposable
     private object Session(Account a, bool created, bool kick)
     {
         var token = State.IssueToken(a);
-        if (kick && State.Connections.Any(c => c.Account == a))
+        if (kick)
         {
             State.Notify(a, 2, token, new { }, "", false);
         }
@@ -144,10 +140,6 @@ public sealed class NakamaStandIn : IAsyncDisposable
 
     private async Task Socket(HttpContext c)
     {
-        if (!c.WebSockets.IsWebSocketRequest)
-        {
-            throw new ApiException(400, 3, "Expected a WebSocket.");
-        }
         Account account;
         lock (State)
         {
@@ -175,11 +167,11 @@ public sealed class NakamaStandIn : IAsyncDisposable
                 message.Write(buffer, 0, r.Count);
                 if (r.EndOfMessage)
                 {
-                    var envelope = JsonNode.Parse(message.ToArray()) as JsonObject;
+                    var envelope = JsonNode.Parse(message.ToArray()).AsObject();
                     message.SetLength(0);
                     lock (State)
                     {
-                        State.Handle(conn, envelope ?? new JsonObject());
+                        State.Handle(conn, envelope);
                     }
                 }
             }

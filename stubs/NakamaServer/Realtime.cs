@@ -15,7 +15,7 @@ public sealed class Conn(Account account, WebSocket socket)
 
     public void Send(string envelope) => Out.Writer.TryWrite(envelope);
 
-    public object Presence => new { user_id = Account.Id, session_id = Id, username = Account.Username, persistence = false };
+    public object Presence => new { user_id = Account.Id, session_id = Id, username = Account.Username };
 
     // Writes queued envelopes in order, one at a time, as a WebSocket requires.
     public async Task WriteLoop()
@@ -31,14 +31,14 @@ public sealed class Ticket
 {
     public string Id = Guid.NewGuid().ToString();
     public Conn Conn;
-    public List<(char Op, string Key, string Value)> Terms;
+    public List<(string Key, string Value)> Terms;
     public int Min, Max;
-    public JsonObject Strings, Numbers;
+    public JsonObject Strings;
 
-    public string Property(string key) => Strings?[key]?.ToString() ?? Numbers?[key]?.ToString();
+    public string Property(string key) => (string)Strings?[key];
 
-    // Every '+properties.k:v' term must hold on the other ticket and no '-' term may.
-    public bool Accepts(Ticket other) => Terms.All(t => t.Op == '+' ? other.Property(t.Key) == t.Value : t.Op != '-' || other.Property(t.Key) != t.Value);
+    // Every '+properties.k:v' term must hold on the other ticket.
+    public bool Accepts(Ticket other) => Terms.All(t => other.Property(t.Key) == t.Value);
 }
 
 public sealed class Match
@@ -78,7 +78,7 @@ public sealed partial class ServerState
     {
         var cid = (string)envelope["cid"];
         var (name, node) = envelope.FirstOrDefault(p => p.Key != "cid");
-        var body = node as JsonObject ?? new JsonObject();
+        var body = node as JsonObject;
         try
         {
             switch (name)
@@ -86,8 +86,8 @@ public sealed partial class ServerState
                 case "matchmaker_add":
                     var ticket = new Ticket
                     {
-                        Conn = c, Min = (int?)body["min_count"] ?? 2, Max = (int?)body["max_count"] ?? 2, Terms = ParseQuery((string)body["query"]),
-                        Strings = body["string_properties"] as JsonObject, Numbers = body["numeric_properties"] as JsonObject,
+                        Conn = c, Min = (int)body["min_count"], Max = (int)body["max_count"], Terms = ParseQuery((string)body["query"]),
+                        Strings = body["string_properties"] as JsonObject,
                     };
                     Tickets.Add(ticket);
                     Reply(c, cid, "matchmaker_ticket", new { ticket = ticket.Id });
@@ -95,17 +95,17 @@ public sealed partial class ServerState
                     break;
                 case "matchmaker_remove":
                     Tickets.RemoveAll(t => t.Conn == c && t.Id == (string)body["ticket"]);
-                    Reply(c, cid, null, null);
+                    Reply(c, cid);
                     break;
                 case "match_join":
                     Reply(c, cid, "match", Join(c, body));
                     break;
                 case "match_leave":
-                    if (Matches.TryGetValue((string)body["match_id"] ?? "", out var left))
+                    if (Matches.TryGetValue((string)body["match_id"], out var left))
                     {
                         Leave(c, left);
                     }
-                    Reply(c, cid, null, null);
+                    Reply(c, cid);
                     break;
                 case "match_data_send":
                     Relay(c, body);
@@ -116,26 +116,23 @@ public sealed partial class ServerState
         }
         catch (ApiException e)
         {
-            c.Send(Json(new { cid, error = new { code = e.Code, message = e.Message } }));
+            Reply(c, cid, "error", new { code = e.Code, message = e.Message });
         }
     }
 
-    private static void Reply(Conn c, string cid, string name, object value)
+    private static void Reply(Conn c, string cid, string name = null, object value = null)
     {
         var envelope = new Dictionary<string, object> { ["cid"] = cid };
         if (name != null)
         {
             envelope[name] = value;
         }
-        c.Send(Json(envelope));
+        Send([c], envelope);
     }
 
-    private static List<(char, string, string)> ParseQuery(string query) =>
-        (query ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries)
-            .Select(t => t[0] is '+' or '-' ? (t[0], t[1..]) : (' ', t))
-            .Where(t => t.Item2.StartsWith("properties.") && t.Item2.Contains(':'))
-            .Select(t => (t.Item1, t.Item2["properties.".Length..t.Item2.IndexOf(':')], t.Item2[(t.Item2.IndexOf(':') + 1)..].Trim('"')))
-            .ToList();
+    private static List<(string, string)> ParseQuery(string query) =>
+        query.Split(' ', StringSplitOptions.RemoveEmptyEntries).Where(t => t.StartsWith("+properties.") && t.Contains(':'))
+            .Select(t => t.Split(':', 2)).Select(t => (t[0]["+properties.".Length..], t[1])).ToList();
 
     // Gathers agreeing tickets of other users around the new one; matched once the minimum count is reached.
     private void TryMatch(Ticket ticket)
@@ -160,11 +157,11 @@ public sealed partial class ServerState
         var match = new Match();
         Matches[match.Id] = match;
         matchTokens[token] = match;
-        var users = group.Select(g => new { presence = g.Conn.Presence, string_properties = g.Strings, numeric_properties = g.Numbers }).ToList();
-        for (var i = 0; i < group.Count; i++)
+        var users = group.Select(g => new { presence = g.Conn.Presence }).ToList();
+        foreach (var g in group)
         {
-            Tickets.Remove(group[i]);
-            group[i].Conn.Send(Json(new { matchmaker_matched = new { ticket = group[i].Id, token, users, self = users[i] } }));
+            Tickets.Remove(g);
+            Send([g.Conn], new { matchmaker_matched = new { ticket = g.Id, token, users } });
         }
     }
 
@@ -172,48 +169,44 @@ public sealed partial class ServerState
     private object Join(Conn c, JsonObject body)
     {
         var token = (string)body["token"];
-        var match = string.IsNullOrEmpty(token) ? Matches.GetValueOrDefault((string)body["match_id"] ?? "") : matchTokens.GetValueOrDefault(token);
+        var match = token == null ? Matches.GetValueOrDefault((string)body["match_id"]) : matchTokens.GetValueOrDefault(token);
         if (match == null)
         {
             throw new ApiException(0, 4, "Match not found");
         }
         if (!match.Members.Contains(c))
         {
-            var envelope = Json(new { match_presence_event = new { match_id = match.Id, joins = new[] { c.Presence } } });
-            match.Members.ForEach(m => m.Send(envelope));
+            Send(match.Members, new { match_presence_event = new { match_id = match.Id, joins = new[] { c.Presence } } });
             match.Members.Add(c);
         }
-        return new
-        {
-            match_id = match.Id, authoritative = false, label = "", size = match.Members.Count,
-            presences = match.Members.Select(m => m.Presence).ToList(), self = c.Presence,
-        };
+        return new { match_id = match.Id, presences = match.Members.Select(m => m.Presence).ToList() };
     }
 
-    private void Leave(Conn c, Match match)
+    private static void Leave(Conn c, Match match)
     {
         if (match.Members.Remove(c))
         {
-            var envelope = Json(new { match_presence_event = new { match_id = match.Id, leaves = new[] { c.Presence } } });
-            match.Members.ForEach(m => m.Send(envelope));
+            Send(match.Members, new { match_presence_event = new { match_id = match.Id, leaves = new[] { c.Presence } } });
         }
     }
 
-    // Relays match data to the other members (or to the listed presences), op code as a string, data as sent (base64).
+    // One serialization for all receivers.
+    private static void Send(IEnumerable<Conn> to, object message)
+    {
+        var envelope = Json(message);
+        foreach (var c in to)
+        {
+            c.Send(envelope);
+        }
+    }
+
+    // Relays match data to the other members (the game names no presences), op code as a string, data as sent (base64).
     private void Relay(Conn c, JsonObject body)
     {
-        if (!Matches.TryGetValue((string)body["match_id"] ?? "", out var match) || !match.Members.Contains(c))
+        if (Matches.TryGetValue((string)body["match_id"], out var match) && match.Members.Contains(c))
         {
-            return;
-        }
-        var only = (body["presences"] as JsonArray)?.Select(p => (string)p["session_id"]).ToList();
-        var envelope = Json(new
-        {
-            match_data = new { match_id = match.Id, presence = c.Presence, op_code = body["op_code"]?.ToString() ?? "0", data = (string)body["data"] },
-        });
-        foreach (var m in match.Members.Where(m => m != c && (only == null || only.Count == 0 || only.Contains(m.Id))))
-        {
-            m.Send(envelope);
+            Send(match.Members.Where(m => m != c),
+                new { match_data = new { match_id = match.Id, presence = c.Presence, op_code = (string)body["op_code"], data = (string)body["data"] } });
         }
     }
 }

@@ -18,10 +18,9 @@ public sealed class ApiException(int status, int code, string message) : Excepti
 public sealed class Account
 {
     public string Id = Guid.NewGuid().ToString();
-    public string Username, DisplayName, LangTag = "en";
+    public string Username, DisplayName;
     public Dictionary<string, string> Ids = new(); // custom, device, google, gamecenter
     public Dictionary<string, double> Wallet = new();
-    public DateTime CreateTime = DateTime.UtcNow, UpdateTime = DateTime.UtcNow;
     public Dictionary<string, (int State, DateTime Time)> Friends = new(); // other user id -> state seen from this account
     public List<Notification> Notifications = new(); // persistent ones
     // Kept by the game's modules.
@@ -37,23 +36,19 @@ public sealed class Notification
     public string Id = Guid.NewGuid().ToString(), Subject, Content, SenderId;
     public long Seq;
     public int Code;
-    public bool Persistent;
-    public DateTime Time = DateTime.UtcNow;
 }
 
 public sealed class StorageObject
 {
-    public string Collection, Key, UserId, Value, Version;
-    public int Read, Write;
-    public DateTime Create = DateTime.UtcNow, Update = DateTime.UtcNow;
+    public string Collection, Key, UserId, Value;
+    public int Write;
 }
 
 public sealed class LeaderboardRecord
 {
     public string OwnerId, Username;
     public long Score, Subscore;
-    public int NumScore;
-    public DateTime Create = DateTime.UtcNow, Update = DateTime.UtcNow;
+    public DateTime Update;
 }
 
 public sealed partial class ServerState
@@ -66,7 +61,6 @@ public sealed partial class ServerState
     };
 
     public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromDays(7);
-    public TimeSpan RefreshLifetime { get; set; } = TimeSpan.FromDays(30);
     public Dictionary<string, Account> Accounts { get; } = new();
     public Dictionary<(string Collection, string Key, string UserId), StorageObject> Storage { get; } = new();
     public Dictionary<string, Dictionary<string, LeaderboardRecord>> Leaderboards { get; } = new();
@@ -92,11 +86,10 @@ public sealed partial class ServerState
     }
 
     public static string Json(object o) => JsonSerializer.Serialize(o, JsonOptions);
-    public static string Time(DateTime t) => t.ToString("yyyy-MM-ddTHH:mm:ssZ");
 
     // ---- accounts and sessions ----
 
-    public (Account Account, bool Created) Authenticate(string kind, string id, bool create, string username)
+    public (Account Account, bool Created) Authenticate(string kind, string id)
     {
         if (string.IsNullOrEmpty(id))
         {
@@ -107,15 +100,7 @@ public sealed partial class ServerState
         {
             return (account, false);
         }
-        if (!create)
-        {
-            throw new ApiException(404, 5, "User account not found.");
-        }
-        if (!string.IsNullOrEmpty(username) && Accounts.Values.Any(a => a.Username == username))
-        {
-            throw new ApiException(409, 6, "Username is already in use.");
-        }
-        account = new Account { Username = string.IsNullOrEmpty(username) ? NewUsername() : username };
+        account = new Account { Username = NewUsername() };
         account.Ids[kind] = id;
         foreach (var (k, v) in StartAccount["wallet"].AsObject())
         {
@@ -141,11 +126,11 @@ public sealed partial class ServerState
 
     public string IssueToken(Account a, bool refresh = false)
     {
-        var now = DateTimeOffset.UtcNow;
-        var payload = Json(new Dictionary<string, object>
+        // tid keeps two tokens issued in the same second apart (a Kickout names the new one).
+        var payload = Json(new
         {
-            ["tid"] = Guid.NewGuid().ToString(), ["uid"] = a.Id, ["usn"] = a.Username, ["vrs"] = new { },
-            ["exp"] = (now + (refresh ? RefreshLifetime : TokenLifetime)).ToUnixTimeSeconds(), ["iat"] = now.ToUnixTimeSeconds(),
+            tid = Guid.NewGuid(), uid = a.Id, usn = a.Username, vrs = new { },
+            exp = (DateTimeOffset.UtcNow + (refresh ? TimeSpan.FromDays(30) : TokenLifetime)).ToUnixTimeSeconds(),
         });
         var body = B64("{\"alg\":\"HS256\",\"typ\":\"JWT\"}"u8.ToArray()) + "." + B64(Encoding.UTF8.GetBytes(payload));
         return body + "." + B64(HMACSHA256.HashData(secret, Encoding.UTF8.GetBytes(body)));
@@ -168,69 +153,36 @@ public sealed partial class ServerState
     private static string B64(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     private static string Pad(string s) => s + new string('=', (4 - s.Length % 4) % 4);
 
-    public object User(Account a) => new
-    {
-        id = a.Id, username = a.Username, display_name = a.DisplayName, lang_tag = a.LangTag, metadata = "{}",
-        google_id = a.Ids.GetValueOrDefault("google"), gamecenter_id = a.Ids.GetValueOrDefault("gamecenter"),
-        online = conns.Any(c => c.Account == a), edge_count = a.Friends.Count(f => f.Value.State == 0),
-        create_time = Time(a.CreateTime), update_time = Time(a.UpdateTime),
-    };
+    public object User(Account a) => new { id = a.Id, username = a.Username, display_name = a.DisplayName };
 
-    public object AccountJson(Account a) => new
-    {
-        user = User(a), wallet = Json(a.Wallet), custom_id = a.Ids.GetValueOrDefault("custom"),
-        devices = a.Ids.TryGetValue("device", out var d) ? new[] { new { id = d } } : null,
-    };
+    public object AccountJson(Account a) => new { user = User(a), wallet = Json(a.Wallet) };
 
     // ---- storage ----
 
-    public object ReadStorage(Account a, JsonArray ids)
+    // The game reads only its own objects.
+    public object ReadStorage(Account a, JsonArray ids) => new
     {
-        var found = new List<object>();
-        foreach (var id in ids ?? new JsonArray())
-        {
-            var key = ((string)id["collection"], (string)id["key"], (string)id["user_id"] ?? "");
-            if (Storage.TryGetValue(key, out var o) && (o.UserId == a.Id ? o.Read >= 1 : o.Read == 2))
-            {
-                found.Add(new
-                {
-                    collection = o.Collection, key = o.Key, user_id = o.UserId, value = o.Value, version = o.Version,
-                    permission_read = o.Read, permission_write = o.Write, create_time = Time(o.Create), update_time = Time(o.Update),
-                });
-            }
-        }
-        return new { objects = found };
-    }
+        objects = ids.Where(id => (string)id["user_id"] == a.Id)
+            .Select(id => Storage.GetValueOrDefault(((string)id["collection"], (string)id["key"], a.Id))).Where(o => o != null)
+            .Select(o => new { collection = o.Collection, key = o.Key, user_id = o.UserId, value = o.Value }).ToList(),
+    };
 
+    // Objects that the server wrote with permission_write 0 (the owned products) can't be overwritten.
     public object WriteStorage(Account a, JsonArray objects)
     {
-        var writes = (objects ?? new JsonArray()).Select(o => (Node: o, Old: Storage.GetValueOrDefault(((string)o["collection"], (string)o["key"], a.Id)))).ToList();
-        foreach (var (o, old) in writes)
+        if (objects.Any(o => Storage.GetValueOrDefault(((string)o["collection"], (string)o["key"], a.Id))?.Write == 0))
         {
-            var version = (string)o["version"];
-            if (old?.Write == 0 || (version == "*" && old != null) || (!string.IsNullOrEmpty(version) && version != "*" && old?.Version != version))
-            {
-                throw new ApiException(400, 3, "Storage write rejected.");
-            }
+            throw new ApiException(400, 3, "Storage write rejected.");
         }
         return new
         {
-            acks = writes.Select(w => Put(a, (string)w.Node["collection"], (string)w.Node["key"], (string)w.Node["value"],
-                (int?)w.Node["permission_read"] ?? 1, (int?)w.Node["permission_write"] ?? 1))
-                .Select(o => new { collection = o.Collection, key = o.Key, version = o.Version, user_id = o.UserId }).ToList(),
+            acks = objects.Select(o => Put(a, (string)o["collection"], (string)o["key"], (string)o["value"], (int)o["permission_write"]))
+                .Select(o => new { collection = o.Collection, key = o.Key, user_id = o.UserId }).ToList(),
         };
     }
 
-    public StorageObject Put(Account a, string collection, string key, string value, int read, int write)
-    {
-        var o = Storage.GetValueOrDefault((collection, key, a.Id)) ?? new StorageObject { Collection = collection, Key = key, UserId = a.Id };
-        o.Value = value;
-        o.Version = Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(value ?? "")));
-        o.Read = read;
-        o.Write = write;
-        o.Update = DateTime.UtcNow;
-        return Storage[(collection, key, a.Id)] = o;
-    }
+    public StorageObject Put(Account a, string collection, string key, string value, int write) =>
+        Storage[(collection, key, a.Id)] = new StorageObject { Collection = collection, Key = key, UserId = a.Id, Value = value, Write = write };
 
     // ---- friends ----
 
@@ -276,39 +228,24 @@ public sealed partial class ServerState
 
     private static void SetEdge(Account from, Account to, int state) => from.Friends[to.Id] = (state, DateTime.UtcNow);
 
-    public object ListFriends(Account a, int? state, int limit, string cursor)
+    public object ListFriends(Account a, int limit) => new
     {
-        var all = a.Friends.Where(f => state == null || f.Value.State == state).OrderBy(f => f.Value.Time).ToList();
-        var offset = int.TryParse(cursor, out var c) ? c : 0;
-        return new
-        {
-            friends = all.Skip(offset).Take(limit)
-                .Select(f => new { user = User(Accounts[f.Key]), state = f.Value.State, update_time = Time(f.Value.Time) }).ToList(),
-            cursor = offset + limit < all.Count ? (offset + limit).ToString() : null,
-        };
-    }
+        friends = a.Friends.OrderBy(f => f.Value.Time).Take(limit).Select(f => new { user = User(Accounts[f.Key]), state = f.Value.State }).ToList(),
+    };
 
     // ---- notifications ----
 
     public void Notify(Account to, int code, string subject, object content, string senderId, bool persistent)
     {
-        var n = new Notification { Seq = ++notificationSeq, Code = code, Subject = subject, Content = Json(content), SenderId = senderId, Persistent = persistent };
+        var n = new Notification { Seq = ++notificationSeq, Code = code, Subject = subject, Content = Json(content), SenderId = senderId };
         if (persistent)
         {
             to.Notifications.Add(n);
         }
-        var envelope = Json(new { notifications = new { notifications = new[] { NotificationJson(n) } } });
-        foreach (var c in conns.Where(c => c.Account == to))
-        {
-            c.Send(envelope);
-        }
+        Send(conns.Where(c => c.Account == to), new { notifications = new { notifications = new[] { NotificationJson(n) } } });
     }
 
-    private static object NotificationJson(Notification n) => new
-    {
-        id = n.Id, subject = n.Subject, content = n.Content, code = n.Code, sender_id = n.SenderId,
-        create_time = Time(n.Time), persistent = n.Persistent,
-    };
+    private static object NotificationJson(Notification n) => new { id = n.Id, subject = n.Subject, content = n.Content, code = n.Code, sender_id = n.SenderId };
 
     // The cacheable cursor is the sequence number of the last listed notification: listing with it gives only newer ones.
     public object ListNotifications(Account a, int limit, string cursor)
@@ -332,31 +269,23 @@ public sealed partial class ServerState
             (r.Score, r.Subscore) = (score, subscore);
         }
         r.Username = string.IsNullOrEmpty(a.DisplayName) ? a.Username : a.DisplayName;
-        r.NumScore++;
         r.Update = DateTime.UtcNow;
     }
 
-    public object ListRecords(string leaderboardId, string[] ownerIds, int limit, string cursor)
+    public object ListRecords(string leaderboardId, int limit)
     {
         if (!Leaderboards.TryGetValue(leaderboardId, out var board))
         {
             throw new ApiException(404, 5, "Leaderboard not found.");
         }
-        var ranked = board.Values.OrderByDescending(r => r.Score).ThenByDescending(r => r.Subscore).ThenBy(r => r.Update)
-            .Select((r, i) => new
-            {
-                leaderboard_id = leaderboardId, owner_id = r.OwnerId, username = r.Username, score = r.Score.ToString(),
-                subscore = r.Subscore.ToString(), num_score = r.NumScore, metadata = "{}", create_time = Time(r.Create),
-                update_time = Time(r.Update), rank = (i + 1).ToString(), max_num_score = 1000000,
-            }).ToList();
-        var offset = int.TryParse(cursor, out var c) ? c : 0;
         return new
         {
-            records = ranked.Skip(offset).Take(limit).ToList(),
-            owner_records = ranked.Where(r => ownerIds.Contains(r.owner_id)).ToList(),
-            next_cursor = offset + limit < ranked.Count ? (offset + limit).ToString() : null,
-            prev_cursor = offset > 0 ? Math.Max(0, offset - limit).ToString() : null,
-            rank_count = ranked.Count.ToString(),
+            records = board.Values.OrderByDescending(r => r.Score).ThenByDescending(r => r.Subscore).ThenBy(r => r.Update).Take(limit)
+                .Select((r, i) => new
+                {
+                    leaderboard_id = leaderboardId, owner_id = r.OwnerId, username = r.Username, score = r.Score.ToString(),
+                    subscore = r.Subscore.ToString(), rank = (i + 1).ToString(),
+                }).ToList(),
         };
     }
 }

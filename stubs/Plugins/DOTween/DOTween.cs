@@ -59,7 +59,7 @@ namespace DG.Tweening
                 {
                     t.Goto(t.elapsed + deltaTime);
                 }
-                if (t.complete && t.autoKill)
+                if (t.complete)
                 {
                     Remove(t);
                 }
@@ -77,35 +77,22 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
+        static T Set<T>(T t, Action<Tween> set) where T : Tween
         {
-            t.autoKill = autoKillOnCompletion;
+            set(t);
             return t;
         }
 
-        public static T SetLoops<T>(this T t, int loops) where T : Tween
-        {
-            t.loops = loops;
-            return t;
-        }
+        // Auto-kill is the default and nothing turns it off.
+        public static T SetAutoKill<T>(this T t) where T : Tween => t;
 
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween
-        {
-            t.ease = ease;
-            return t;
-        }
+        public static T SetLoops<T>(this T t, int loops) where T : Tween => Set(t, x => x.loops = loops);
 
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onStart = action;
-            return t;
-        }
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween => Set(t, x => x.ease = ease);
 
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onUpdate = action;
-            return t;
-        }
+        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.onStart = action);
+
+        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.onUpdate = action);
 
         // The appended tween now runs inside the sequence only.
         public static Sequence Append(this Sequence s, Tween t)
@@ -132,23 +119,16 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
+        // Nothing kills with complete: true.
         public static void Kill(this Tween t, bool complete = false)
         {
-            if (!t.active)
-            {
-                return;
-            }
-            if (complete && !t.complete && t.loops >= 0)
-            {
-                t.Goto(t.Full);
-            }
             DOTween.Remove(t);
         }
     }
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1)
+        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato, float elasticity)
         {
             Vector3 start = Vector3.zero;
             float swings = Math.Max(2, (int)(vibrato * duration));
@@ -163,7 +143,7 @@ namespace DG.Tweening
         }
 
         // RotateMode.Fast: each axis takes the shortest way to the end angle.
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
             Vector3 start = Vector3.zero, change = Vector3.zero;
             var t = new Tweener { target = target, duration = duration };

@@ -16,7 +16,7 @@ namespace DG.Tweening
         internal float duration;
         internal int loops = 1;
         internal Ease ease = Ease.OutQuad;
-        internal bool autoKill = true, active = true, started, complete;
+        internal bool active = true, started, complete;
         internal float elapsed;
         internal TweenCallback onStart, onUpdate;
 
@@ -40,7 +40,7 @@ namespace DG.Tweening
             Call(onUpdate);
         }
 
-        internal int LoopAt(float t) => duration <= 0 ? 0 : t >= Full ? loops - 1 : (int)(t / duration);
+        internal int LoopAt(float t) => t >= Full ? loops - 1 : (int)(t / duration);
 
         internal virtual void Startup() { }
 
@@ -77,7 +77,7 @@ namespace DG.Tweening
             {
                 return;
             }
-            float p = duration <= 0 ? 1 : (to - LoopAt(to) * duration) / duration;
+            float p = (to - LoopAt(to) * duration) / duration;
             apply(ease == Ease.Linear ? p : p * (2 - p));
         }
     }

@@ -50,10 +50,4 @@ public class UnityMainThreadDispatcher : MonoBehaviour
         if (instance == null)
             instance = this;
     }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-            instance = null;
-    }
 }

@@ -23,7 +23,7 @@ namespace Doozy.Engine
             }
         }
 
-        public static void Send<T>(T message) where T : Message
+        protected static void Send<T>(T message) where T : Message
         {
             if (listeners.TryGetValue(typeof(T), out var d))
             {
@@ -36,7 +36,7 @@ namespace Doozy.Engine
     {
         public string EventName;
 
-        public GameEventMessage(string eventName)
+        GameEventMessage(string eventName)
         {
             EventName = eventName;
         }

@@ -1,7 +1,6 @@
 // Replaces Doozy UI's popups: UIPopupManager, UIPopup, its content references and UIButton.
 using System;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -13,7 +12,7 @@ namespace Doozy.Engine.UI
         static readonly Dictionary<string, GameObject> popups = new Dictionary<string, GameObject>();
 
         // Queued popups show one at a time, the first in the list being on screen.
-        public static readonly List<UIPopup> PopupQueue = new List<UIPopup>();
+        internal static readonly List<UIPopup> PopupQueue = new List<UIPopup>();
 
         // Stands for Doozy's popup database: the prefab (with a UIPopup) shown under popupName.
         public static void RegisterPopup(string popupName, GameObject prefab)
@@ -21,7 +20,7 @@ namespace Doozy.Engine.UI
             popups[popupName] = prefab;
         }
 
-        public static UIPopup ShowPopup(string popupName, bool addToPopupQueue = false, bool instantAction = false)
+        public static UIPopup ShowPopup(string popupName, bool addToPopupQueue = false)
         {
             if (!popups.TryGetValue(popupName, out var prefab))
             {
@@ -39,7 +38,7 @@ namespace Doozy.Engine.UI
                     return popup;
                 }
             }
-            popup.Show(instantAction);
+            popup.Show();
             return popup;
         }
     }
@@ -50,7 +49,6 @@ namespace Doozy.Engine.UI
 
         public string PopupName;
         public UIPopupContentReferences Data = new UIPopupContentReferences();
-        public bool IsVisible { get; private set; }
         bool closed;
 
         public static void HidePopup(string popupName)
@@ -64,10 +62,9 @@ namespace Doozy.Engine.UI
             }
         }
 
-        public void Show(bool instantAction = false)
+        internal void Show()
         {
             gameObject.SetActive(true);
-            IsVisible = true;
             VisiblePopups.Add(this);
         }
 
@@ -94,7 +91,6 @@ namespace Doozy.Engine.UI
                 return;
             }
             closed = true;
-            IsVisible = false;
             VisiblePopups.Remove(this);
             var queue = UIPopupManager.PopupQueue;
             bool wasShown = queue.Count > 0 && queue[0] == this;
@@ -117,20 +113,7 @@ namespace Doozy.Engine.UI
         {
             for (int i = 0; i < labels.Length && i < Labels.Count; i++)
             {
-                if (Labels[i] == null)
-                {
-                    continue;
-                }
-                var text = Labels[i].GetComponent<Text>();
-                if (text != null)
-                {
-                    text.text = labels[i];
-                }
-                var tmp = Labels[i].GetComponent<TextMeshProUGUI>();
-                if (tmp != null)
-                {
-                    tmp.text = labels[i];
-                }
+                Labels[i].GetComponent<Text>().text = labels[i];
             }
         }
 
@@ -138,10 +121,7 @@ namespace Doozy.Engine.UI
         {
             for (int i = 0; i < sprites.Length && i < Images.Count; i++)
             {
-                if (Images[i] != null)
-                {
-                    Images[i].sprite = sprites[i];
-                }
+                Images[i].sprite = sprites[i];
             }
         }
 
@@ -149,10 +129,7 @@ namespace Doozy.Engine.UI
         {
             for (int i = 0; i < callbacks.Length && i < Buttons.Count; i++)
             {
-                if (Buttons[i] != null)
-                {
-                    Buttons[i].OnClick = callbacks[i];
-                }
+                Buttons[i].OnClick = callbacks[i];
             }
         }
     }

@@ -12,11 +12,6 @@ namespace EasyMobile
 
         public static ILocalUser LocalUser { get; private set; }
 
-        public static bool IsInitialized()
-        {
-            return LocalUser != null;
-        }
-
         public static void Init()
         {
             LocalUser = new LocalUserStandIn("local-" + SystemInfo.deviceUniqueIdentifier);

@@ -24,12 +24,12 @@ namespace EasyMobile
         // No catalog is shipped: the product is known by the one key the caller gives.
         public static void Purchase(string productName)
         {
-            Fail(new IAPProduct(productName, productName));
+            Fail(productName);
         }
 
         public static void PurchaseWithId(string productId)
         {
-            Fail(new IAPProduct(productId, productId));
+            Fail(productId);
         }
 
         // For tests only: what the store would report after a paid purchase.
@@ -38,10 +38,10 @@ namespace EasyMobile
             PurchaseCompleted?.Invoke(product);
         }
 
-        static void Fail(IAPProduct product)
+        static void Fail(string key)
         {
-            Debug.Log("InAppPurchasing: purchase of " + product.Id + " failed: billing unavailable");
-            PurchaseFailed?.Invoke(product);
+            Debug.Log("InAppPurchasing: purchase of " + key + " failed: billing unavailable");
+            PurchaseFailed?.Invoke(new IAPProduct(key, key));
         }
     }
 }

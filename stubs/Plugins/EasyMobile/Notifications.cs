@@ -11,7 +11,6 @@ namespace EasyMobile
     public class NotificationContent
     {
         public string title;
-        public string body;
     }
 
     public class NotificationRequest
@@ -25,7 +24,6 @@ namespace EasyMobile
     public static class Notifications
     {
         static readonly List<NotificationRequest> pending = new List<NotificationRequest>();
-        static readonly List<NotificationContent> delivered = new List<NotificationContent>();
 
         public static string ScheduleLocalNotification(DateTime triggerDate, NotificationContent content)
         {
@@ -58,10 +56,10 @@ namespace EasyMobile
             pending.Clear();
         }
 
+        // Delivered notifications are not kept: clearing only delivers what is due.
         public static void ClearAllDeliveredNotifications()
         {
             Deliver();
-            delivered.Clear();
         }
 
         static string Schedule(DateTime triggerDate, NotificationContent content, NotificationRepeat repeat)
@@ -78,7 +76,6 @@ namespace EasyMobile
             foreach (var r in pending.Where(r => r.nextTriggerDate <= now).ToList())
             {
                 Debug.Log("Notification delivered: " + r.content?.title);
-                delivered.Add(r.content);
                 if (r.repeat == NotificationRepeat.None)
                 {
                     pending.Remove(r);

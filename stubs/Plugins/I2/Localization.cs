@@ -1,6 +1,5 @@
 // Replaces I2 Localization (LocalizationManager, Localize, LocalizationParamsManager) with no language source: terms show as written.
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -53,7 +52,7 @@ namespace I2.Loc
         // The text being applied; LocalizeEvent listeners may change it.
         public static string MainTranslation;
 
-        public string Term;
+        string term;
         public UnityEvent LocalizeEvent = new UnityEvent();
 
         void OnEnable()
@@ -64,28 +63,19 @@ namespace I2.Loc
         public void OnLocalize()
         {
             var text = GetComponent<Text>();
-            var tmp = GetComponent<TextMeshProUGUI>();
-            if (string.IsNullOrEmpty(Term))
+            if (string.IsNullOrEmpty(term))
             {
                 // As I2: with no term set, the label's own text is the term.
-                Term = text != null ? text.text : tmp != null ? tmp.text : null;
+                term = text.text;
             }
-            MainTranslation = string.IsNullOrEmpty(Term) ? null : LocalizationManager.TryGetTranslation(Term, out var t) ? t : Term;
+            MainTranslation = string.IsNullOrEmpty(term) ? null : LocalizationManager.TryGetTranslation(term, out var t) ? t : term;
             LocalizeEvent.Invoke();
             if (MainTranslation == null)
             {
                 return;
             }
             var parameters = GetComponent<LocalizationParamsManager>();
-            var result = parameters != null ? parameters.Apply(MainTranslation) : MainTranslation;
-            if (text != null)
-            {
-                text.text = result;
-            }
-            if (tmp != null)
-            {
-                tmp.text = result;
-            }
+            text.text = parameters != null ? parameters.Apply(MainTranslation) : MainTranslation;
         }
     }
 
@@ -93,14 +83,10 @@ namespace I2.Loc
     {
         readonly Dictionary<string, string> parameters = new Dictionary<string, string>();
 
-        public void SetParameterValue(string ParamName, string ParamValue, bool localize = true)
+        public void SetParameterValue(string ParamName, string ParamValue)
         {
             parameters[ParamName] = ParamValue;
-            var localizer = GetComponent<Localize>();
-            if (localize && localizer != null)
-            {
-                localizer.OnLocalize();
-            }
+            GetComponent<Localize>().OnLocalize();
         }
 
         // Replaces each {[NAME]} with its value.

@@ -9,13 +9,9 @@ public class Joystick : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoint
     public float Vertical { get { return input.y; } }
     public Vector2 Direction { get { return new Vector2(Horizontal, Vertical); } }
 
-    public float HandleRange = 1;
-    public float DeadZone = 0;
-
     [SerializeField] protected RectTransform background;
     [SerializeField] protected RectTransform handle;
     protected RectTransform baseRect;
-    protected Camera cam;
 
     private Vector2 input = Vector2.zero;
 
@@ -36,16 +32,14 @@ public class Joystick : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoint
         Vector2 centre = BaseScreenPosition() + background.anchoredPosition;
         Vector2 radius = background.sizeDelta / 2;
         input = (eventData.position - centre) / radius;
-        HandleInput(input.magnitude, input.normalized, radius, cam);
+        HandleInput(input.magnitude, input.normalized, radius, null);
         if (handle != null)
-            handle.anchoredPosition = input * radius * HandleRange;
+            handle.anchoredPosition = input * radius;
     }
 
     protected virtual void HandleInput(float magnitude, Vector2 normalised, Vector2 radius, Camera cam)
     {
-        if (magnitude <= DeadZone)
-            input = Vector2.zero;
-        else if (magnitude > 1)
+        if (magnitude > 1)
             input = normalised;
     }
 

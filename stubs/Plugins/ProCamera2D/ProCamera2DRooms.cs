@@ -37,7 +37,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             transform.position = new Vector3(p.x, p.y, transform.position.z);
         }
 
-        public Vector2 Clamp(Vector2 p)
+        internal Vector2 Clamp(Vector2 p)
         {
             if (CurrentRoomIndex < 0 || CurrentRoomIndex >= Rooms.Count)
                 return p;

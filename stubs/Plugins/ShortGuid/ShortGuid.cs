@@ -3,28 +3,11 @@ using System;
 
 namespace CSharpVitamins
 {
-    public struct ShortGuid
+    public static class ShortGuid
     {
-        readonly string value;
-
-        ShortGuid(Guid guid)
+        public static string NewGuid()
         {
-            value = Convert.ToBase64String(guid.ToByteArray()).Replace('/', '_').Replace('+', '-').Substring(0, 22);
-        }
-
-        public static ShortGuid NewGuid()
-        {
-            return new ShortGuid(Guid.NewGuid());
-        }
-
-        public override string ToString()
-        {
-            return value;
-        }
-
-        public static implicit operator string(ShortGuid guid)
-        {
-            return guid.value;
+            return Convert.ToBase64String(Guid.NewGuid().ToByteArray()).Replace('/', '_').Replace('+', '-').Substring(0, 22);
         }
     }
 }

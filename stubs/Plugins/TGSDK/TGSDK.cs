@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Together
 {
-    public enum TGPayingUser { TGNonPayingUser, TGSmallPaymentUser, TGMediumPaymentUser, TGBigPaymentUser }
+    public enum TGPayingUser { TGMediumPaymentUser }
 
     public static class TGSDK
     {

@@ -14,12 +14,6 @@ namespace UniRx.Triggers
             update?.OnNext(Unit.Default);
         }
 
-        // Subscriptions end with the GameObject.
-        void OnDestroy()
-        {
-            update?.OnCompleted();
-        }
-
         public IObservable<Unit> UpdateAsObservable()
         {
             return update ??= new Subject<Unit>();
@@ -32,11 +26,10 @@ namespace UniRx.Triggers
 
         void OnDestroy()
         {
-            foreach (var d in disposables.ToArray())
+            foreach (var d in disposables)
             {
                 d.Dispose();
             }
-            disposables.Clear();
         }
     }
 

@@ -6,29 +6,22 @@ using UnityEngine.UI;
 
 namespace UniRx
 {
-    [Serializable]
     public struct Unit
     {
         public static readonly Unit Default = new Unit();
     }
 
-    public interface IMessageBroker
-    {
-        void Publish<T>(T message);
-        IObservable<T> Receive<T>();
-    }
-
     // Delivers each message to the receivers of exactly its static type.
-    public class MessageBroker : IMessageBroker, IDisposable
+    public class MessageBroker : IDisposable
     {
-        public static readonly IMessageBroker Default = new MessageBroker();
+        public static readonly MessageBroker Default = new MessageBroker();
 
         readonly Dictionary<Type, object> subjects = new Dictionary<Type, object>();
         bool disposed;
 
         public void Publish<T>(T message)
         {
-            if (!disposed && subjects.TryGetValue(typeof(T), out var s))
+            if (subjects.TryGetValue(typeof(T), out var s))
             {
                 ((Subject<T>)s).OnNext(message);
             }
@@ -69,11 +62,10 @@ namespace UniRx
     internal sealed class Observer<T> : IObserver<T>
     {
         readonly Action<T> next;
-        readonly Action completed;
-        public Observer(Action<T> next, Action completed = null) { this.next = next; this.completed = completed; }
+        public Observer(Action<T> next) { this.next = next; }
         public void OnNext(T value) => next(value);
         public void OnError(Exception error) => throw error;
-        public void OnCompleted() => completed?.Invoke();
+        public void OnCompleted() { }
     }
 
     internal sealed class AnonymousObservable<T> : IObservable<T>
@@ -86,7 +78,6 @@ namespace UniRx
     internal sealed class Subject<T> : IObservable<T>
     {
         readonly List<IObserver<T>> observers = new List<IObserver<T>>();
-        bool completed;
 
         public void OnNext(T value)
         {
@@ -96,24 +87,8 @@ namespace UniRx
             }
         }
 
-        public void OnCompleted()
-        {
-            completed = true;
-            var all = observers.ToArray();
-            observers.Clear();
-            foreach (var o in all)
-            {
-                o.OnCompleted();
-            }
-        }
-
         public IDisposable Subscribe(IObserver<T> observer)
         {
-            if (completed)
-            {
-                observer.OnCompleted();
-                return new ActionDisposable(null);
-            }
             observers.Add(observer);
             return new ActionDisposable(() => observers.Remove(observer));
         }
@@ -137,7 +112,7 @@ namespace UniRx
                 {
                     o.OnNext(x);
                 }
-            }, o.OnCompleted)));
+            })));
         }
 
         // The source here is a per-frame stream, so every frameCount-th value is one per frameCount frames.
@@ -152,7 +127,7 @@ namespace UniRx
                     {
                         o.OnNext(x);
                     }
-                }, o.OnCompleted));
+                }));
             });
         }
     }
@@ -162,7 +137,6 @@ namespace UniRx
     {
         [SerializeField]
         T value;
-        [NonSerialized]
         Subject<T> subject;
 
         public T Value
@@ -184,8 +158,6 @@ namespace UniRx
             observer.OnNext(value);
             return (subject ??= new Subject<T>()).Subscribe(observer);
         }
-
-        public override string ToString() => value?.ToString() ?? "null";
     }
 
     public static class UnityUIComponentExtensions
@@ -201,11 +173,6 @@ namespace UniRx
         // Disposed when the component's GameObject is destroyed.
         public static T AddTo<T>(this T disposable, Component component) where T : IDisposable
         {
-            if (component == null)
-            {
-                disposable.Dispose();
-                return disposable;
-            }
             var trigger = component.GetComponent<Triggers.ObservableDestroyTrigger>();
             if (trigger == null)
             {

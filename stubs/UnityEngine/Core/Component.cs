@@ -1,5 +1,6 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour (lifecycle is driven by Engine).
 using System.Collections;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -13,12 +14,11 @@ namespace UnityEngine
         internal override string GetName() => m_GameObject?.name;
         internal override void SetName(string value) => m_GameObject.name = value;
 
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
+        public bool CompareTag(string tag) => m_GameObject.tag == tag;
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+        public T[] GetComponents<T>() => m_GameObject.components.OfType<T>().ToArray();
+        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
+        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
             m_GameObject.SendMessage(methodName, value, options);
     }
 

@@ -16,22 +16,22 @@ namespace UnityEngine
 
     internal sealed class Callbacks
     {
-        public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy, Pause, Focus, Quit;
+        public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, OnDisable, OnDestroy, Quit;
     }
 
     internal static class Engine
     {
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static readonly List<SceneData> scenes = new List<SceneData>();
-        internal static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
-        internal static SceneData activeScene, building;
+        static readonly List<SceneData> scenes = new List<SceneData>();
+        static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
+        static SceneData activeScene, building;
         internal static int buildingAsset;
         internal static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysPressed = new HashSet<KeyCode>();
         internal static bool quitRequested, inFixed;
-        internal static MainThreadContext context;
+        static MainThreadContext context;
 
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
@@ -47,13 +47,8 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
-            if (buildingAsset > 0)
-            {
-                go.isAsset = true;
-                return;
-            }
-            go.scene = building ?? ActiveScene();
-            go.scene.roots.Add(go);
+            if (buildingAsset > 0) go.isAsset = true;
+            else Attach(go.transform);
         }
 
         static SceneData ActiveScene()
@@ -109,8 +104,9 @@ namespace UnityEngine
                 foreach (GameObject g in Subtree(c.gameObject, activeOnly)) yield return g;
         }
 
-        internal static IEnumerable<GameObject> AllObjects(bool activeOnly) =>
-            scenes.Append(dontDestroy).ToArray().SelectMany(s => s.roots.ToArray()).SelectMany(r => Subtree(r, activeOnly));
+        static GameObject[] Roots() => scenes.Append(dontDestroy).SelectMany(s => s.roots).ToArray();
+
+        internal static IEnumerable<GameObject> AllObjects(bool activeOnly) => Roots().SelectMany(r => Subtree(r, activeOnly));
 
         internal static IEnumerable<Object> FindAll(Type type)
         {
@@ -155,11 +151,11 @@ namespace UnityEngine
         static Callbacks CallbacksOf(Type type)
         {
             if (callbacks.TryGetValue(type, out var cb)) return cb;
-            MethodInfo Find(string name, params Type[] args)
+            MethodInfo Find(string name)
             {
                 for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    var m = t.GetMethod(name, Declared, null, args, null);
+                    var m = t.GetMethod(name, Declared, null, Type.EmptyTypes, null);
                     if (m != null) return m;
                 }
                 return null;
@@ -167,9 +163,8 @@ namespace UnityEngine
             return callbacks[type] = new Callbacks
             {
                 Awake = Find("Awake"), OnEnable = Find("OnEnable"), Start = Find("Start"), Update = Find("Update"),
-                FixedUpdate = Find("FixedUpdate"), LateUpdate = Find("LateUpdate"), OnDisable = Find("OnDisable"),
-                OnDestroy = Find("OnDestroy"), Pause = Find("OnApplicationPause", typeof(bool)),
-                Focus = Find("OnApplicationFocus", typeof(bool)), Quit = Find("OnApplicationQuit"),
+                FixedUpdate = Find("FixedUpdate"), OnDisable = Find("OnDisable"), OnDestroy = Find("OnDestroy"),
+                Quit = Find("OnApplicationQuit"),
             };
         }
 
@@ -181,22 +176,17 @@ namespace UnityEngine
             return messages[(type, name)] = found;
         }
 
-        internal static object Call(object target, MethodInfo m, object[] args = null)
+        internal static void Call(object target, MethodInfo m, object[] args = null)
         {
-            if (m == null) return null;
+            if (m == null) return;
             try
             {
-                return m.Invoke(target, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException ?? e);
+                m.Invoke(target, args);
             }
             catch (Exception e)
             {
-                Debug.LogException(e);
+                Debug.LogException(e is TargetInvocationException { InnerException: Exception inner } ? inner : e);
             }
-            return null;
         }
 
         static void WakeBehaviour(MonoBehaviour mb)
@@ -223,7 +213,7 @@ namespace UnityEngine
             Call(mb, CallbacksOf(mb.GetType()).OnDisable);
         }
 
-        internal static void Wake(GameObject go)
+        static void Wake(GameObject go)
         {
             if (go.isAsset || go.destroyed || !go.activeInHierarchy) return;
             foreach (Component c in go.components.ToArray())
@@ -261,7 +251,7 @@ namespace UnityEngine
             {
                 if (mb.destroyed || mb.started || !mb.enableSent || MarkedForDestroy(mb)) continue;
                 mb.started = true;
-                if (Call(mb, CallbacksOf(mb.GetType()).Start) is IEnumerator routine) StartCoroutine(mb, routine);
+                Call(mb, CallbacksOf(mb.GetType()).Start);
             }
         }
 
@@ -274,17 +264,13 @@ namespace UnityEngine
             return false;
         }
 
-        static void Broadcast(Func<Callbacks, MethodInfo> pick, object[] args = null, bool all = false)
+        // all: every awake behaviour on an active object, enabled or not (as Unity sends OnApplicationQuit).
+        internal static void Broadcast(Func<Callbacks, MethodInfo> pick, bool all = false)
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
-            {
-                if (mb.destroyed || !(all ? mb.awoken && mb.gameObject.activeInHierarchy : mb.enableSent && mb.started)) continue;
-                var m = pick(CallbacksOf(mb.GetType()));
-                if (m != null) Call(mb, m, args);
-            }
+                if (!mb.destroyed && (all ? mb.awoken && mb.gameObject.activeInHierarchy : mb.enableSent && mb.started))
+                    Call(mb, pick(CallbacksOf(mb.GetType())));
         }
-
-        internal static void SendToAll(Func<Callbacks, MethodInfo> pick, object[] args) => Broadcast(pick, args, true);
 
         // ---- destroy ----
 
@@ -295,7 +281,7 @@ namespace UnityEngine
             else pendingDestroy.Add(obj);
         }
 
-        internal static void DestroyNow(Object obj)
+        static void DestroyNow(Object obj)
         {
             if (obj.destroyed) return;
             switch (obj)
@@ -312,18 +298,6 @@ namespace UnityEngine
                         g.destroyed = true;
                         foreach (Component c in g.components) c.destroyed = true;
                     }
-                    break;
-                case Transform _:
-                    Debug.LogError("Destroying the transform component is not allowed.");
-                    break;
-                case Component c:
-                    if (c is MonoBehaviour m)
-                    {
-                        SleepBehaviour(m);
-                        if (m.awoken) Call(m, CallbacksOf(m.GetType()).OnDestroy);
-                    }
-                    c.gameObject.components.Remove(c);
-                    c.destroyed = true;
                     break;
                 default:
                     obj.destroyed = true;
@@ -352,49 +326,29 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
             if (owner.destroyed || !owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner };
-            c.stack.Push(routine);
+            var c = new Coroutine { owner = owner, routine = routine };
             coroutines.Add(c);
             Step(c);
             return c;
         }
 
+        // The game yields only null (next frame) and WaitForEndOfFrame.
         static void Step(Coroutine c)
         {
-            while (!c.done)
+            try
             {
-                IEnumerator e = c.stack.Peek();
-                bool moved;
-                try
-                {
-                    moved = e.MoveNext();
-                }
-                catch (Exception ex)
-                {
-                    Debug.LogException(ex);
-                    c.done = true;
-                    break;
-                }
-                if (!moved)
-                {
-                    c.stack.Pop();
-                    c.done = c.stack.Count == 0;
-                    continue;
-                }
-                if (e.Current is IEnumerator nested)
-                {
-                    c.stack.Push(nested);
-                    continue;
-                }
-                c.wait = e.Current;
+                c.done = !c.routine.MoveNext();
                 c.resumeFrame = Time.frameCount + 1;
-                return;
+            }
+            catch (Exception ex)
+            {
+                Debug.LogException(ex);
+                c.done = true;
             }
         }
 
@@ -406,17 +360,8 @@ namespace UnityEngine
         static void RunCoroutines(bool endOfFrame)
         {
             foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (c.done || (c.wait is WaitForEndOfFrame) != endOfFrame) continue;
-                bool ready = c.wait switch
-                {
-                    WaitForEndOfFrame _ => true,
-                    AsyncOperation op => op.isDone,
-                    Coroutine other => other.done,
-                    _ => Time.frameCount >= c.resumeFrame,
-                };
-                if (ready) Step(c);
-            }
+                if (!c.done && (c.routine.Current is WaitForEndOfFrame) == endOfFrame && (endOfFrame || Time.frameCount >= c.resumeFrame))
+                    Step(c);
             coroutines.RemoveAll(c => c.done);
         }
 
@@ -463,7 +408,7 @@ namespace UnityEngine
                     }
                     building = null;
                     // The scene first, in hierarchy order; then anything the build put elsewhere (DontDestroyOnLoad).
-                    foreach (GameObject root in scene.roots.Concat(scenes.Append(dontDestroy).SelectMany(s => s.roots)).ToArray()) Wake(root);
+                    foreach (GameObject root in scene.roots.Concat(Roots()).ToArray()) Wake(root);
                 }
                 op.isDone = true;
             }
@@ -482,7 +427,7 @@ namespace UnityEngine
         {
             context.Install();
             Time.frameCount++;
-            Time.m_DeltaTime = Time.unscaledDeltaTime = dt;
+            Time.m_DeltaTime = dt;
             Time.time += dt;
             Time.unscaledTime += dt;
             keysDown.Clear();
@@ -503,17 +448,14 @@ namespace UnityEngine
             RunStarts();
             Broadcast(cb => cb.Update);
             RunCoroutines(false);
-            Broadcast(cb => cb.LateUpdate);
             RunCoroutines(true);
             ProcessDestroys();
         }
 
         internal static void Reset()
         {
-            pendingDestroy.Clear();
-            timedDestroy.Clear();
             sceneOps.Clear();
-            foreach (GameObject root in scenes.Append(dontDestroy).SelectMany(s => s.roots).ToArray()) DestroyNow(root);
+            foreach (GameObject root in Roots()) DestroyNow(root);
             scenes.Clear();
             dontDestroy.roots.Clear();
             activeScene = building = null;
@@ -529,7 +471,7 @@ namespace UnityEngine
             keysPressed.Clear();
             quitRequested = inFixed = false;
             fixedAccumulator = 0;
-            Time.time = Time.unscaledTime = Time.m_DeltaTime = Time.unscaledDeltaTime = 0;
+            Time.time = Time.unscaledTime = Time.m_DeltaTime = 0;
             Time.frameCount = 0;
             context = new MainThreadContext();
             context.Install();
@@ -540,13 +482,7 @@ namespace UnityEngine
         internal static Object Instantiate(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
         {
             if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-            if (src == null)
-            {
-                Object copy = original.CloneShallow();
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            GameObject src = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject clone = CloneTree(src, map);
             clone.name = src.name + "(Clone)";

@@ -15,8 +15,6 @@ namespace UnityEngine
         internal bool isAsset;
         internal SceneData scene;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -39,8 +37,6 @@ namespace UnityEngine
             components.Add(c);
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public void SetActive(bool value)
         {
             if (m_Active == value) return;
@@ -53,17 +49,16 @@ namespace UnityEngine
         public Component AddComponent(Type type) => Engine.AddComponent(this, type);
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
+        // Inactive objects are skipped, as in Unity by default.
+        public T GetComponentInChildren<T>()
         {
-            if (!includeInactive && !activeInHierarchy) return default;
+            if (!activeInHierarchy) return default;
             T own = GetComponent<T>();
             if (own != null) return own;
             foreach (Transform child in m_Transform.children)
             {
-                T found = child.gameObject.GetComponentInChildren<T>(includeInactive);
+                T found = child.gameObject.GetComponentInChildren<T>();
                 if (found != null) return found;
             }
             return default;
@@ -79,7 +74,7 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
             foreach (Component c in components.ToArray())

@@ -24,7 +24,6 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default;
-            if (typeof(T).IsValueType) return JsonConvert.DeserializeObject<T>(json, settings);
             var obj = (T)Serialization.New(typeof(T));
             JsonConvert.PopulateObject(json, obj, settings);
             return obj;

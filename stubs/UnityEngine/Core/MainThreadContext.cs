@@ -8,29 +8,15 @@ namespace UnityEngine
     internal sealed class MainThreadContext : SynchronizationContext
     {
         readonly ConcurrentQueue<(SendOrPostCallback d, object state)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
-        Thread main;
 
         internal void Install()
         {
-            main = Thread.CurrentThread;
             if (Current != this) SetSynchronizationContext(this);
         }
 
         public override SynchronizationContext CreateCopy() => this;
 
         public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == main)
-            {
-                d(state);
-                return;
-            }
-            using var done = new ManualResetEventSlim();
-            Post(s => { try { d(s); } finally { done.Set(); } }, state);
-            done.Wait();
-        }
 
         // Runs what was queued before this call; later posts wait for the next frame.
         internal void Pump()

@@ -32,8 +32,6 @@ namespace UnityEngine
             if (go != null) Engine.MoveToDontDestroy(go.transform.root.gameObject);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Instantiate(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false, default, default);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Instantiate(original, null, true, position, rotation);
@@ -42,8 +40,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => Engine.FindAll(typeof(T)).Cast<T>().FirstOrDefault();
         public static Object FindObjectOfType(Type type) => Engine.FindAll(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindAll(typeof(T)).Cast<T>().ToArray();
-
-        internal Object CloneShallow() => (Object)MemberwiseClone();
     }
 
     public class ScriptableObject : Object

@@ -11,19 +11,15 @@ namespace UnityEngine.StandIn
 {
     public static class Player
     {
-        public static void Reset(string persistentDataPath, int screenWidth = 1080, int screenHeight = 1920, string version = "1.0.0")
+        public static void Reset(string persistentDataPath, string version = "1.0.0")
         {
             Engine.Reset();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             Application.version = version;
-            Screen.width = screenWidth;
-            Screen.height = screenHeight;
             SystemInfo.m_DeviceId = null;
             PlayerPrefs.Load();
         }
-
-        public static string DeviceUniqueIdentifier { get => SystemInfo.deviceUniqueIdentifier; set => SystemInfo.SetDeviceId(value); }
 
         public static void RegisterScene(string name, Action build) => Engine.sceneBuilders[name] = build;
         public static void RegisterResource(string path, Object asset) => Engine.resources[path] = asset;
@@ -47,9 +43,9 @@ namespace UnityEngine.StandIn
             while (!op.isDone) Frame();
         }
 
-        public static void Frame(float deltaTime = 1f / 60f) => Engine.Frame(deltaTime);
+        public static void Frame() => Engine.Frame(1f / 60f);
 
-        public static bool RunUntil(Func<bool> condition, float timeoutSeconds = 10f)
+        public static bool RunUntil(Func<bool> condition, float timeoutSeconds)
         {
             var clock = Stopwatch.StartNew();
             while (!condition())
@@ -71,9 +67,7 @@ namespace UnityEngine.StandIn
         }
 
         public static void PressKey(KeyCode key) => Engine.keysPressed.Add(key);
-        public static void SendApplicationPause(bool paused) => Engine.SendToAll(cb => cb.Pause, new object[] { paused });
-        public static void SendApplicationFocus(bool focused) => Engine.SendToAll(cb => cb.Focus, new object[] { focused });
-        public static void SendApplicationQuit() => Engine.SendToAll(cb => cb.Quit, null);
+        public static void SendApplicationQuit() => Engine.Broadcast(cb => cb.Quit, true);
         public static bool QuitRequested => Engine.quitRequested;
         public static IEnumerable<GameObject> SceneObjects => Engine.AllObjects(false).ToArray();
     }

@@ -5,7 +5,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Engine.QueueSceneOp(sceneName, mode, true);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Engine.QueueSceneOp(sceneName, mode, true);
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Engine.QueueSceneOp(sceneName, LoadSceneMode.Single, false);
     }
 }

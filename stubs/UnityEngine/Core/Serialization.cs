@@ -51,8 +51,11 @@ namespace UnityEngine
             return IsElement(t, json);
         }
 
+        // Kept as they are when cloned: primitives, enums and this assembly's structs (Vector3, Color...).
+        static bool IsPlain(Type t) => t.IsPrimitive || t.IsEnum || t.IsValueType && t.Assembly == engine;
+
         static bool IsElement(Type t, bool json) =>
-            t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType && t.Assembly == engine
+            IsPlain(t) || t == typeof(string)
             || typeof(Object).IsAssignableFrom(t) && !json
             || t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t)
                 && !typeof(Object).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System") && t.Namespace != "UnityEngine.Events";
@@ -60,10 +63,10 @@ namespace UnityEngine
         internal static object New(Type t) => t.IsValueType || t.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, Type.EmptyTypes) != null
             ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 
-        internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
+        internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
         {
             foreach (FieldInfo f in SerializedFields(src.GetType(), false))
-                if (TryCopy(f.GetValue(src), map, 0, out object v)) f.SetValue(dst, v);
+                if (TryCopy(f.GetValue(src), map, depth, out object v)) f.SetValue(dst, v);
         }
 
         // Copies a serialized value for a clone: references into the cloned hierarchy are remapped, others kept.
@@ -77,7 +80,7 @@ namespace UnityEngine
                 return true;
             }
             Type t = value.GetType();
-            if (t.IsPrimitive || t.IsEnum || t.IsValueType && t.Assembly == engine) return true;
+            if (IsPlain(t)) return true;
             if (depth > 10) return false;
             if (value is Array a)
             {
@@ -96,8 +99,7 @@ namespace UnityEngine
             }
             if (!IsElement(t, false)) return false;
             result = New(t);
-            foreach (FieldInfo f in SerializedFields(t, false))
-                if (TryCopy(f.GetValue(value), map, depth + 1, out object fv)) f.SetValue(result, fv);
+            CopyFields(value, result, map, depth + 1);
             return true;
         }
     }

@@ -10,12 +10,11 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime => Engine.inFixed ? fixedDeltaTime : m_DeltaTime;
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime => 0.02f;
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None = 0, Escape = 27, O = 111, P = 112 }
+    public enum KeyCode { Escape = 27, O = 111, P = 112 }
 
     public static class Input
     {
@@ -39,8 +38,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; internal set; } = 1080;
-        public static int height { get; internal set; } = 1920;
+        public static int width => 1080;
+        public static int height => 1920;
     }
 
     public class Display
@@ -61,15 +60,9 @@ namespace UnityEngine
             {
                 if (m_DeviceId != null) return m_DeviceId;
                 if (File.Exists(FilePath)) return m_DeviceId = File.ReadAllText(FilePath).Trim();
-                SetDeviceId(Guid.NewGuid().ToString("N"));
+                File.WriteAllText(FilePath, m_DeviceId = Guid.NewGuid().ToString("N"));
                 return m_DeviceId;
             }
-        }
-
-        internal static void SetDeviceId(string id)
-        {
-            m_DeviceId = id;
-            File.WriteAllText(FilePath, id);
         }
     }
 
@@ -86,10 +79,6 @@ namespace UnityEngine
     {
         public static Object Load(string path) => Engine.resources.TryGetValue(path, out Object o) && o ? o : null;
 
-        public static T Load<T>(string path) where T : Object
-        {
-            Object o = Load(path);
-            return o as T ?? (typeof(Component).IsAssignableFrom(typeof(T)) ? (o as GameObject)?.GetComponent<T>() : null);
-        }
+        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 }

@@ -8,46 +8,33 @@ namespace UnityEngine
     {
         internal Transform m_Parent;
         internal readonly List<Transform> children = new List<Transform>();
-        internal Vector3 m_LocalPosition;
-        internal Quaternion m_LocalRotation = Quaternion.identity;
-        internal Vector3 m_LocalScale = Vector3.one;
 
-        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
-        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
-        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 lossyScale => m_Parent is null ? m_LocalScale : Mul(m_Parent.lossyScale, m_LocalScale);
+        public Vector3 localPosition { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
+        public Vector3 lossyScale => m_Parent is null ? localScale : Mul(m_Parent.lossyScale, localScale);
 
         public Vector3 position
         {
-            get => m_Parent is null ? m_LocalPosition : m_Parent.position + m_Parent.rotation * Mul(m_Parent.lossyScale, m_LocalPosition);
-            set => m_LocalPosition = m_Parent is null ? value : Div(Inverse(m_Parent.rotation) * (value - m_Parent.position), m_Parent.lossyScale);
+            get => m_Parent is null ? localPosition : m_Parent.position + m_Parent.rotation * Mul(m_Parent.lossyScale, localPosition);
+            set => localPosition = m_Parent is null ? value : Div(Inverse(m_Parent.rotation) * (value - m_Parent.position), m_Parent.lossyScale);
         }
 
         public Quaternion rotation
         {
-            get => m_Parent is null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation;
-            set => m_LocalRotation = m_Parent is null ? value : Inverse(m_Parent.rotation) * value;
+            get => m_Parent is null ? localRotation : m_Parent.rotation * localRotation;
+            set => localRotation = m_Parent is null ? value : Inverse(m_Parent.rotation) * value;
         }
 
         public Transform parent { get => m_Parent; set => SetParent(value); }
         public Transform root => m_Parent is null ? this : m_Parent.root;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
             if (ReferenceEquals(parent, m_Parent)) return;
-            for (Transform t = parent; t != null; t = t.m_Parent)
-            {
-                if (ReferenceEquals(t, this))
-                {
-                    Debug.LogError("SetParent: a transform cannot be parented under itself");
-                    return;
-                }
-            }
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             bool wasActive = gameObject.activeInHierarchy;
@@ -58,16 +45,16 @@ namespace UnityEngine
             {
                 position = pos;
                 rotation = rot;
-                m_LocalScale = parent is null ? scale : Div(scale, parent.lossyScale);
+                localScale = parent is null ? scale : Div(scale, parent.lossyScale);
             }
             Engine.ActivationChanged(gameObject, wasActive);
         }
 
         internal virtual void CopyLocal(Transform from)
         {
-            m_LocalPosition = from.m_LocalPosition;
-            m_LocalRotation = from.m_LocalRotation;
-            m_LocalScale = from.m_LocalScale;
+            localPosition = from.localPosition;
+            localRotation = from.localRotation;
+            localScale = from.localScale;
         }
 
         static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);

@@ -5,15 +5,10 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => (float)samples / frequency;
+        public float length { get; private set; }
 
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-        }
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, length = (float)lengthSamples / frequency };
     }
 
     // Plays silently: isPlaying lasts for the clip's length.
@@ -24,10 +19,7 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool isPlaying => clip != null && Time.time - startTime < clip.length;
 
-        public void Play()
-        {
-            startTime = Time.time;
-        }
+        public void Play() => startTime = Time.time;
     }
 }
 

@@ -6,18 +6,12 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public abstract class UnityEventBase
+    // Listeners added during Invoke are called from the next Invoke.
+    public class UnityEvent
     {
-        protected readonly List<System.Delegate> calls = new List<System.Delegate>();
+        readonly List<UnityAction> calls = new List<UnityAction>();
 
-        public void RemoveAllListeners() => calls.Clear();
-    }
-
-    // Listeners added or removed during Invoke take effect from the next Invoke.
-    public class UnityEvent : UnityEventBase
-    {
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
 
         public void Invoke()
         {
@@ -26,10 +20,11 @@ namespace UnityEngine.Events
         }
     }
 
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
+        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
 
         public void Invoke(T0 arg0)
         {

@@ -30,10 +30,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            Resize(width, height, textureFormat);
-        }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => Resize(width, height, textureFormat);
 
         internal void Resize(int w, int h, TextureFormat f)
         {
@@ -155,14 +152,8 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
-        {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public class RenderTexture : Texture
@@ -191,7 +182,7 @@ namespace UnityEngine
                 {
                     if (!cam.isActiveAndEnabled)
                         continue;
-                    if (cam.gameObject.CompareTag("MainCamera"))
+                    if (cam.CompareTag("MainCamera"))
                         return cam;
                     if (first == null)
                         first = cam;

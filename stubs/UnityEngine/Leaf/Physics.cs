@@ -1,6 +1,5 @@
 // Stand-in for Unity's 2D physics components and Rigidbody: data only, no simulation.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -48,12 +47,8 @@ namespace UnityEngine
         public Rigidbody2D connectedBody { get; set; }
     }
 
-    public class AnchoredJoint2D : Joint2D
-    {
-    }
-
     // jointAngle is what the physics engine would report; nothing simulates it, so callers may set a pose.
-    public class HingeJoint2D : AnchoredJoint2D
+    public class HingeJoint2D : Joint2D
     {
         public JointMotor2D motor { get; set; }
         public bool useMotor { get; set; }
@@ -61,7 +56,7 @@ namespace UnityEngine
     }
 
     // jointTranslation is what the physics engine would report; callers may set a pose.
-    public class SliderJoint2D : AnchoredJoint2D
+    public class SliderJoint2D : Joint2D
     {
         public JointMotor2D motor { get; set; }
         public JointTranslationLimits2D limits { get; set; }
@@ -70,60 +65,28 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        static readonly HashSet<(Collider2D, Collider2D)> ignored = new HashSet<(Collider2D, Collider2D)>();
-
-        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
-        {
-            if (ignore)
-            {
-                ignored.Add((collider1, collider2));
-                ignored.Add((collider2, collider1));
-            }
-            else
-            {
-                ignored.Remove((collider1, collider2));
-                ignored.Remove((collider2, collider1));
-            }
-        }
-
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) => ignored.Contains((collider1, collider2));
+        // Nothing simulates contacts, so there is nothing to filter.
+        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2) { }
     }
 
     // What the physics engine passes to OnCollisionEnter2D; the sender builds it with the collider hit.
     public class Collision2D
     {
-        public Collider2D collider { get; }
+        readonly Collider2D collider;
+
+        public Collision2D(Collider2D collider) => this.collider = collider;
+
         public GameObject gameObject => collider.gameObject;
-
-        public Collision2D(Collider2D collider)
-        {
-            this.collider = collider;
-        }
     }
 
-    public enum ForceMode
-    {
-        Force = 0,
-        Impulse = 1,
-        VelocityChange = 2,
-        Acceleration = 5,
-    }
+    // The one mode the game uses.
+    public enum ForceMode { VelocityChange = 2 }
 
-    // No simulation: a force changes the velocity as one fixed step would.
+    // No simulation: the velocity change is applied at once.
     public class Rigidbody : Component
     {
-        public float mass { get; set; } = 1;
         public Vector3 velocity { get; set; }
 
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force * Time.fixedDeltaTime / mass; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
+        public void AddForce(Vector3 force, ForceMode mode) => velocity += force;
     }
 }

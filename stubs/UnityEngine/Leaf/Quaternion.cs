@@ -17,16 +17,9 @@ namespace UnityEngine
 
         [IgnoreMember] public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            axis = axis.normalized;
-            float h = angle * Mathf.Deg2Rad / 2, s = MathF.Sin(h);
-            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
-        }
-
         // Unity applies z first, then x, then y.
         public static Quaternion Euler(float x, float y, float z) =>
-            AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+            Turn(y, Vector3.up) * Turn(x, Vector3.right) * Turn(z, Vector3.forward);
         public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
         [IgnoreMember] public Vector3 eulerAngles
@@ -48,7 +41,13 @@ namespace UnityEngine
                 }
                 return new Vector3(Deg(ex), Deg(ey), Deg(ez));
             }
-            set { this = Euler(value); }
+        }
+
+        // A turn about a unit axis.
+        static Quaternion Turn(float angle, Vector3 axis)
+        {
+            float h = angle * Mathf.Deg2Rad / 2, s = MathF.Sin(h);
+            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
         }
 
         static float Deg(float rad)
@@ -72,7 +71,5 @@ namespace UnityEngine
                 v.y + q.w * ty + q.z * tx - q.x * tz,
                 v.z + q.w * tz + q.x * ty - q.y * tx);
         }
-
-        public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
     }
 }

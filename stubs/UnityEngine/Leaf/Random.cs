@@ -24,13 +24,7 @@ namespace UnityEngine
             return s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
         }
 
-        // In [0, 1], both ends included.
-        public static float value => (Next() & 0x7FFFFF) / (float)0x7FFFFF;
-
         // max excluded; returns min when the range is empty.
         public static int Range(int min, int max) => max <= min ? min : (int)(min + Next() % (uint)(max - min));
-
-        // Both ends included.
-        public static float Range(float min, float max) => min + (max - min) * value;
     }
 }

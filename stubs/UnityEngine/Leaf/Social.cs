@@ -1,12 +1,8 @@
 // Stand-in for Unity's UnityEngine.SocialPlatforms user interfaces.
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
+    public interface ILocalUser
     {
         string id { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
-    {
     }
 }

@@ -5,28 +5,13 @@ using UnityEngine.Playables;
 
 namespace UnityEngine
 {
-    public interface IExposedPropertyTable
-    {
-        Object GetReferenceValue(string id, out bool idValid);
-    }
-
+    // No director here resolves exposed names, so a reference is its default value.
     [Serializable]
     public struct ExposedReference<T> where T : Object
     {
-        public string exposedName;
         public Object defaultValue;
 
-        // The resolver's object for exposedName if it has one, else defaultValue.
-        public T Resolve(IExposedPropertyTable resolver)
-        {
-            if (resolver != null)
-            {
-                Object value = resolver.GetReferenceValue(exposedName, out bool valid);
-                if (valid)
-                    return value as T;
-            }
-            return defaultValue as T;
-        }
+        public T Resolve(object resolver) => defaultValue as T;
     }
 }
 
@@ -34,13 +19,10 @@ namespace UnityEngine.Playables
 {
     public abstract class PlayableAsset : ScriptableObject
     {
-        public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
+        public virtual Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
     }
 
-    public struct FrameData
-    {
-        public float deltaTime { get; internal set; }
-    }
+    public struct FrameData { }
 
     public class PlayableBehaviour
     {
@@ -54,8 +36,7 @@ namespace UnityEngine.Playables
     {
         PlayableGraph graph;
         Playable[] inputs;
-        float[] weights;
-        double time;
+        internal double time;
         internal Playable output;
         internal PlayableBehaviour behaviour;
 
@@ -65,16 +46,12 @@ namespace UnityEngine.Playables
         {
             graph = g;
             inputs = new Playable[inputCount];
-            weights = new float[inputCount];
         }
 
         public PlayableGraph GetGraph() => graph;
         public int GetInputCount() => inputs.Length;
         public Playable GetInput(int inputIndex) => inputs[inputIndex];
-        public float GetInputWeight(int inputIndex) => weights[inputIndex];
-        public void SetInputWeight(int inputIndex, float weight) => weights[inputIndex] = weight;
         public double GetTime() => time;
-        public void SetTime(double value) => time = value;
 
         internal bool ConnectInput(int port, Playable source)
         {
@@ -88,7 +65,7 @@ namespace UnityEngine.Playables
 
     public class ScriptPlayable<T> : Playable where T : PlayableBehaviour, new()
     {
-        public static new ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0) => Create(graph, null, inputCount);
+        public static new ScriptPlayable<T> Create(PlayableGraph graph, int inputCount) => Create(graph, null, inputCount);
 
         // The template is copied, as Unity clones it.
         public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
@@ -101,11 +78,10 @@ namespace UnityEngine.Playables
         public T GetBehaviour() => (T)behaviour;
     }
 
-    // An output hands its user data to every ProcessFrame in its source's tree as playerData.
+    // An output processes every playable in its source's tree; it has no user data to pass as playerData.
     public class ScriptPlayableOutput
     {
         Playable source;
-        Object userData;
 
         public static ScriptPlayableOutput Create(PlayableGraph graph, string name)
         {
@@ -115,19 +91,16 @@ namespace UnityEngine.Playables
         }
 
         public void SetSourcePlayable(Playable value) => source = value;
-        public Playable GetSourcePlayable() => source;
-        public void SetUserData(Object value) => userData = value;
-        public Object GetUserData() => userData;
 
-        internal void Process(FrameData info) => Process(source, info);
+        internal void Process() => Process(source);
 
-        void Process(Playable p, FrameData info)
+        static void Process(Playable p)
         {
             if (p == null)
                 return;
-            p.behaviour?.ProcessFrame(p, info, userData);
+            p.behaviour?.ProcessFrame(p, default, null);
             for (int i = 0; i < p.GetInputCount(); i++)
-                Process(p.GetInput(i), info);
+                Process(p.GetInput(i));
         }
     }
 
@@ -135,7 +108,6 @@ namespace UnityEngine.Playables
     {
         readonly List<Playable> playables = new List<Playable>();
         internal readonly List<ScriptPlayableOutput> outputs = new List<ScriptPlayableOutput>();
-        IExposedPropertyTable resolver;
         bool started;
 
         public static PlayableGraph Create() => new PlayableGraph();
@@ -152,15 +124,13 @@ namespace UnityEngine.Playables
 
         // Root playables are those whose output is connected to nothing, in creation order.
         public Playable GetRootPlayable(int index) => playables.FindAll(p => p.output == null)[index];
-        public int GetRootPlayableCount() => playables.FindAll(p => p.output == null).Count;
 
-        // The director plays this part in Unity: it resolves ExposedReferences.
-        public IExposedPropertyTable GetResolver() => resolver;
-        public void SetResolver(IExposedPropertyTable value) => resolver = value;
+        // In Unity the director is the resolver; there is none here.
+        public object GetResolver() => null;
 
         // The first call starts the graph (OnGraphStart on each behaviour); each call advances
         // every playable's time by deltaTime, then processes each output's tree.
-        public void Evaluate(float deltaTime = 0)
+        public void Evaluate(float deltaTime)
         {
             if (!started)
             {
@@ -169,21 +139,16 @@ namespace UnityEngine.Playables
                     p.behaviour?.OnGraphStart(p);
             }
             foreach (var p in playables)
-                p.SetTime(p.GetTime() + deltaTime);
-            var info = new FrameData { deltaTime = deltaTime };
+                p.time += deltaTime;
             foreach (var o in outputs)
-                o.Process(info);
+                o.Process();
         }
     }
 }
 
 namespace UnityEngine.Timeline
 {
-    [Flags]
-    public enum ClipCaps
-    {
-        None = 0,
-    }
+    public enum ClipCaps { None }
 
     public interface ITimelineClipAsset
     {
@@ -197,18 +162,17 @@ namespace UnityEngine.Timeline
         public Object asset { get; set; }
     }
 
+    // Editor hints; nothing reads them here.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class TrackClipTypeAttribute : Attribute
     {
-        public readonly Type inspectedType;
-        public TrackClipTypeAttribute(Type clipClass) { inspectedType = clipClass; }
+        public TrackClipTypeAttribute(Type clipClass) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TrackColorAttribute : Attribute
     {
-        public readonly Color color;
-        public TrackColorAttribute(float r, float g, float b) { color = new Color(r, g, b); }
+        public TrackColorAttribute(float r, float g, float b) { }
     }
 
     public abstract class TrackAsset : PlayableAsset
@@ -225,7 +189,5 @@ namespace UnityEngine.Timeline
         }
 
         public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount) => Playable.Create(graph, inputCount);
-
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
     }
 }

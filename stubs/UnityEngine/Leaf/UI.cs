@@ -6,76 +6,54 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
 {
-    public class UIBehaviour : MonoBehaviour
-    {
-        public bool IsActive() => isActiveAndEnabled;
-    }
-
-    public class BaseEventData
-    {
-    }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public Vector2 position { get; set; }
     }
 
-    public interface IEventSystemHandler { }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
 {
-    public class Graphic : UIBehaviour
+    public class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
     }
 
-    public class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public Sprite sprite { get; set; }
     }
 
-    public class Selectable : UIBehaviour
+    public class Selectable : MonoBehaviour
     {
         public bool interactable { get; set; } = true;
-
-        public bool IsInteractable() => interactable;
     }
 
     // A click (from the player standing in for the EventSystem) invokes onClick when active and interactable.
     public class Button : Selectable, IPointerClickHandler
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        public UnityEvent onClick { get; } = new UnityEvent();
 
-        readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick => m_OnClick;
-
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsActive() && IsInteractable())
+            if (isActiveAndEnabled && interactable)
                 onClick.Invoke();
         }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        [NonSerialized] public ToggleEvent onValueChanged = new ToggleEvent();
+        [NonSerialized] public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 
         [SerializeField] bool _isOn;
         [SerializeField] ToggleGroup _group;
@@ -99,7 +77,7 @@ namespace UnityEngine.UI
             if (_isOn == value)
                 return;
             _isOn = value;
-            if (_group != null && _group.IsActive() && IsActive())
+            if (_group != null && _group.isActiveAndEnabled && isActiveAndEnabled)
             {
                 if (_isOn || (!_group.AnyTogglesOn() && !_group.allowSwitchOff))
                 {
@@ -116,7 +94,7 @@ namespace UnityEngine.UI
                 _group.UnregisterToggle(this);
             if (setMemberValue)
                 _group = newGroup;
-            if (newGroup != null && IsActive())
+            if (newGroup != null && isActiveAndEnabled)
             {
                 newGroup.RegisterToggle(this);
                 if (isOn)
@@ -127,14 +105,14 @@ namespace UnityEngine.UI
         void OnEnable() => SetToggleGroup(_group, false);
         void OnDisable() => SetToggleGroup(null, false);
 
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsActive() && IsInteractable())
+            if (isActiveAndEnabled && interactable)
                 isOn = !isOn;
         }
     }
 
-    public class ToggleGroup : UIBehaviour
+    public class ToggleGroup : MonoBehaviour
     {
         readonly List<Toggle> toggles = new List<Toggle>();
 
