@@ -99,7 +99,7 @@ public class LoginTests : GameTest
         Login();
         var desc = GameDataManager.Instance.gameConfig.announcement[0].GetDesc();
         Assert.Equal(desc, Popup("Confirm"));
-        UIPopup.VisiblePopups.Last(p => p.PopupName == "Confirm").Data.Buttons[button].ExecuteClick();
+        Press("Confirm", button);
         Assert.Null(Popup("Confirm"));
         Assert.Equal(shownAgain ? 0 : 1, PlayerPrefs.GetFloat("announcement_welcome"));
         Restart();
