@@ -2,6 +2,7 @@
 // Unity stand-in. Missing art is a blank placeholder sprite.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Doozy.Engine.UI;
@@ -18,6 +19,9 @@ public static class GameScenes
     public const string PlayScene = "Fxxker_Nakama";
 
     static Sprite blank;
+
+    // The Joystick Pack component of the play scene's joystick (the player's --joystick option).
+    public static Type JoystickKind = typeof(VariableJoystick);
 
     /// <summary>
     /// Registers the scenes, the Resources prefabs and the popups; the game reaches the server at
@@ -138,9 +142,13 @@ public static class GameScenes
         var background = UI("Background", joystick.transform).GetComponent<RectTransform>();
         background.sizeDelta = new Vector2(256, 256);
         var handle = UI("Handle", background.transform).GetComponent<RectTransform>();
-        var variableJoystick = joystick.AddComponent<VariableJoystick>();
-        SetField(variableJoystick, "background", background);
-        SetField(variableJoystick, "handle", handle);
+        // The game's scripts read a VariableJoystick, so it rides along with any other kind, after it.
+        foreach (var kind in new[] { JoystickKind, typeof(VariableJoystick) }.Distinct())
+        {
+            var component = joystick.AddComponent(kind);
+            SetField(component, "background", background);
+            SetField(component, "handle", handle);
+        }
         UI("Finger", canvas).AddComponent<UIFinger>();
 
         var leaderBoard = UI("LeaderBoard", canvas).AddComponent<GameLeaderBoard>();
@@ -241,7 +249,9 @@ public static class GameScenes
             }
             for (int i = 0; i < buttons; i++)
             {
-                data.Buttons.Add(ButtonNode("Button" + i, root.transform).gameObject.AddComponent<UIButton>());
+                var button = ButtonNode("Button" + i, root.transform).gameObject;
+                data.Buttons.Add(button.AddComponent<UIButton>());
+                button.AddComponent<HidesPopup>();
             }
             for (int i = 0; i < images; i++)
             {
@@ -265,6 +275,7 @@ public static class GameScenes
                 typeof(Fxxker), typeof(NakamaFxxker), typeof(Unit), typeof(Smooth.SmoothSyncNakama));
             fighter.tag = "Player";
             fighter.GetComponent<NakamaFxxker>().canReviveCount = 1;
+            fighter.GetComponent<Rigidbody2D>().mass = 2;
             return fighter;
         });
     }
@@ -394,6 +405,12 @@ public static class GameScenes
         var label = Label(name, parent, term).gameObject;
         label.AddComponent<Localize>();
         return label.AddComponent<LocalizationParamsManager>();
+    }
+
+    // The designer's default for a popup button: it hides its own popup; SetButtonsCallbacks replaces it.
+    class HidesPopup : MonoBehaviour
+    {
+        void Awake() => GetComponent<UIButton>().OnClick = () => gameObject.GetComponentInParent<UIPopup>().Hide();
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using CreativeSpore.SmartColliders;
 using Doozy.Engine;
 using Doozy.Engine.UI;
 using TMPro;
@@ -21,14 +22,18 @@ public static class Program
     const string Help = @"commands:
   call <Type> <Method> [args...]   press a UI button: call a method of the active component of that type
   click <Type> [n]                 click the Button or Toggle on the n-th (0, 1, ...) active object holding that component
-  type <Type>.<field> <text>       type into the InputField held in that field
+  type <Type>.<field> <text>       type into the InputField held in that field (the text after one space)
   toggle <Type>.<field> on|off     switch the Toggle held in that field
   popup <Name> <button>            press a button (0, 1, ...) of the open popup of that name
+  view <Name>                      show that view of a canvas again, as the UI graph does on an event
+  focus on|off | pause on|off      the app gains or loses focus, is paused or resumed
+  add <Type>[,<Type>...]           a new object holding those components, at the local fighter if any
   touch <x> <y> | drag <x> <y> | release   the joystick, in screen pixels
   key <Escape|P|O>                 press a key
   event <Name>                     send a game event, as the UI graph would
   hit                              the local fighter's weapon touches the nearest other fighter
   kill [me|other]                  a fighter falls into the kill zone
+  collect                          the local fighter stays in the nearest collectible's trigger
   show                             what the screen holds
   wait <seconds> | quit";
 
@@ -37,6 +42,7 @@ public static class Program
         string host = Option(args, "--host", "127.0.0.1");
         int port = int.Parse(Option(args, "--port", "7350"));
         string data = Option(args, "--data", Path.Combine(Path.GetTempPath(), "fxxker-player"));
+        GameScenes.JoystickKind = TypeNamed(Option(args, "--joystick", "Variable") + "Joystick");
         Player.Reset(data);
         GameScenes.Register(host, port);
         Console.WriteLine(Help);
@@ -92,6 +98,7 @@ public static class Program
                 Thread.Sleep((int)ahead);
             }
         }
+        Player.SendApplicationQuit();
     }
 
     static void Run(string[] words, string line)
@@ -105,7 +112,8 @@ public static class Program
                         && m.GetParameters().Skip(words.Length - 3).All(p => p.HasDefaultValue));
                 var parameters = method.GetParameters();
                 method.Invoke(target, parameters.Select((p, i) => i + 3 < words.Length
-                    ? (p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, words[i + 3]) : Convert.ChangeType(words[i + 3], p.ParameterType))
+                    ? (p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, words[i + 3])
+                        : p.ParameterType == typeof(string[]) ? words[i + 3].Split(',') : Convert.ChangeType(words[i + 3], p.ParameterType))
                     : p.DefaultValue).ToArray());
                 break;
             case "click":
@@ -114,7 +122,8 @@ public static class Program
                 ((IPointerClickHandler)holder.GetComponentInChildren<Selectable>()).OnPointerClick(new PointerEventData());
                 break;
             case "type":
-                ((InputField)Field(words[1])).text = line.Substring(line.IndexOf(words[1]) + words[1].Length).Trim();
+                int textAt = line.IndexOf(words[1]) + words[1].Length + 1;
+                ((InputField)Field(words[1])).text = textAt < line.Length ? line.Substring(textAt) : "";
                 break;
             case "toggle":
                 ((Toggle)Field(words[1])).isOn = words[2] == "on";
@@ -122,14 +131,25 @@ public static class Program
             case "popup":
                 UIPopup.VisiblePopups.Last(p => p.PopupName == words[1]).Data.Buttons[int.Parse(words[2])].ExecuteClick();
                 break;
+            case "view":
+                var view = Player.SceneObjects.First(g => g.name == words[1] && g.transform.parent?.name == "Canvas");
+                view.SetActive(false);
+                view.SetActive(true);
+                break;
+            case "focus":
+            case "pause":
+                Player.SendApplicationMessage(words[0] == "focus" ? "OnApplicationFocus" : "OnApplicationPause", words[1] == "on");
+                break;
             case "touch":
             case "drag":
             case "release":
-                var joystick = UnityEngine.Object.FindObjectOfType<VariableJoystick>();
                 var pointer = new PointerEventData { position = words.Length > 2 ? new Vector2(float.Parse(words[1]), float.Parse(words[2])) : Vector2.zero };
-                if (words[0] == "touch") joystick.OnPointerDown(pointer);
-                else if (words[0] == "drag") joystick.OnDrag(pointer);
-                else joystick.OnPointerUp(pointer);
+                foreach (var joystick in UnityEngine.Object.FindObjectOfType<Joystick>().GetComponents<Joystick>())
+                {
+                    if (words[0] == "touch") joystick.OnPointerDown(pointer);
+                    else if (words[0] == "drag") joystick.OnDrag(pointer);
+                    else joystick.OnPointerUp(pointer);
+                }
                 break;
             case "key":
                 Player.PressKey(Enum.Parse<KeyCode>(words[1]));
@@ -147,6 +167,24 @@ public static class Program
                 var mine = LocalFighter();
                 var victim = words.Length > 1 && words[1] == "other" ? NearestOther(mine) : mine;
                 UnityEngine.Object.FindObjectOfType<FxxkerKillZone>().SendMessage("OnTriggerEnter2D", victim.GetComponent<Collider2D>());
+                break;
+            case "add":
+                var added = new GameObject(words[1]);
+                foreach (var name in words[1].Split(','))
+                {
+                    added.AddComponent(TypeNamed(name));
+                }
+                var fighter = UnityEngine.Object.FindObjectsOfType<NakamaFxxker>().FirstOrDefault(f => f.unit.isOwner);
+                if (fighter != null)
+                {
+                    added.transform.position = fighter.transform.position;
+                }
+                break;
+            case "collect":
+                var collector = LocalFighter();
+                var collectible = UnityEngine.Object.FindObjectsOfType<CollectibleBehaviour>()
+                    .OrderBy(c => Vector3.Distance(c.transform.position, collector.transform.position)).First();
+                collectible.SendMessage("OnSmartTriggerStay2D", new SmartContactPoint { otherCollider = collector.GetComponent<Collider2D>() });
                 break;
             case "show":
                 Show();
@@ -180,9 +218,13 @@ public static class Program
 
     static Component Find(string typeName)
     {
-        var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).First(t => t != null);
-        return (Component)UnityEngine.Object.FindObjectOfType(type) ?? throw new Exception("no active " + typeName);
+        return (Component)UnityEngine.Object.FindObjectOfType(TypeNamed(typeName)) ?? throw new Exception("no active " + typeName);
     }
+
+    // A component type by its full or short name.
+    static Type TypeNamed(string name) =>
+        typeof(Program).Assembly.GetReferencedAssemblies().Select(Assembly.Load).SelectMany(a => a.GetTypes())
+            .First(t => (t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t));
 
     static object Field(string typeAndField)
     {

@@ -435,6 +435,8 @@ namespace UnityEngine
             keysPressed.Clear();
 
             context.Pump();
+            // A queued load completes frames later in Unity, so what waits for Start gets it first.
+            RunStarts();
             ProcessSceneOps();
             RunStarts();
             fixedAccumulator += dt;

@@ -68,6 +68,12 @@ namespace UnityEngine.StandIn
 
         public static void PressKey(KeyCode key) => Engine.keysPressed.Add(key);
         public static void SendApplicationQuit() => Engine.Broadcast(cb => cb.Quit, true);
+        // As the engine does when the app goes to the background and back (OnApplicationFocus, OnApplicationPause).
+        public static void SendApplicationMessage(string message, bool value)
+        {
+            foreach (GameObject go in Engine.AllObjects(true).ToArray()) go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
+        }
+
         public static bool QuitRequested => Engine.quitRequested;
         public static IEnumerable<GameObject> SceneObjects => Engine.AllObjects(false).ToArray();
     }
