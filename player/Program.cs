@@ -3,6 +3,7 @@
 // player does.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -182,8 +183,7 @@ public static class Program
                 break;
             case "collect":
                 var collector = LocalFighter();
-                var collectible = UnityEngine.Object.FindObjectsOfType<CollectibleBehaviour>()
-                    .OrderBy(c => Vector3.Distance(c.transform.position, collector.transform.position)).First();
+                var collectible = Nearest(UnityEngine.Object.FindObjectsOfType<CollectibleBehaviour>(), collector);
                 collectible.SendMessage("OnSmartTriggerStay2D", new SmartContactPoint { otherCollider = collector.GetComponent<Collider2D>() });
                 break;
             case "show":
@@ -221,10 +221,11 @@ public static class Program
         return (Component)UnityEngine.Object.FindObjectOfType(TypeNamed(typeName)) ?? throw new Exception("no active " + typeName);
     }
 
+    static readonly Type[] componentTypes = typeof(Program).Assembly.GetReferencedAssemblies().Select(Assembly.Load)
+        .SelectMany(a => a.GetTypes()).Where(t => typeof(Component).IsAssignableFrom(t)).ToArray();
+
     // A component type by its full or short name.
-    static Type TypeNamed(string name) =>
-        typeof(Program).Assembly.GetReferencedAssemblies().Select(Assembly.Load).SelectMany(a => a.GetTypes())
-            .First(t => (t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t));
+    static Type TypeNamed(string name) => componentTypes.First(t => t.FullName == name || t.Name == name);
 
     static object Field(string typeAndField)
     {
@@ -237,8 +238,10 @@ public static class Program
         UnityEngine.Object.FindObjectsOfType<NakamaFxxker>().First(f => f.unit.isOwner);
 
     static NakamaFxxker NearestOther(NakamaFxxker me) =>
-        UnityEngine.Object.FindObjectsOfType<NakamaFxxker>().Where(f => f != me)
-            .OrderBy(f => Vector3.Distance(f.transform.position, me.transform.position)).First();
+        Nearest(UnityEngine.Object.FindObjectsOfType<NakamaFxxker>().Where(f => f != me), me);
+
+    static T Nearest<T>(IEnumerable<T> candidates, Component to) where T : Component =>
+        candidates.OrderBy(c => Vector3.Distance(c.transform.position, to.transform.position)).First();
 
     static string Option(string[] args, string name, string fallback)
     {

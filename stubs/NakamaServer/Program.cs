@@ -8,6 +8,6 @@ string Arg(string name, string fallback)
 }
 
 await using var server = await NakamaStandIn.StartAsync(Arg("--host", "127.0.0.1"), int.Parse(Arg("--port", "7350")));
-server.State.TokenLifetime = TimeSpan.FromSeconds(double.Parse(Arg("--token-expiry-sec", "604800")));
+server.State.TokenLifetime = TimeSpan.FromSeconds(double.Parse(Arg("--token-expiry-sec", server.State.TokenLifetime.TotalSeconds.ToString())));
 Console.WriteLine($"listening on http://{server.Host}:{server.Port}");
 await server.WaitForShutdownAsync();
