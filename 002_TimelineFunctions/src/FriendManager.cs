@@ -25,10 +25,10 @@ public class FriendManager : Singleton<FriendManager>
 
     public async void DeleteFriendsAsync(string[] ids, string[] names)
     {
-        await NakamaManager.Instance.Client.DeleteFriendsAsync(NakamaManager.Instance.Session, ids, null);
+        await NakamaManager.Instance.Client.DeleteFriendsAsync(NakamaManager.Instance.Session, ids, names);
     }
     public async void BlockFriendsAsync(string[] ids, string[] names)
     {
-        await NakamaManager.Instance.Client.BlockFriendsAsync(NakamaManager.Instance.Session, ids, null);
+        await NakamaManager.Instance.Client.BlockFriendsAsync(NakamaManager.Instance.Session, ids, names);
     }
 }

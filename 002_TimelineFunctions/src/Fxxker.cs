@@ -16,8 +16,8 @@ public class Fxxker : MonoBehaviour
     HingeJoint2D _hingJoint = null;
     /// <summary>
     /// Looks on this object first, then in children. Only a joint found in children is connected to
-    /// this body and has its base torque recorded. Unity's null check makes a destroyed joint
-    /// trigger a new lookup.
+    /// this body; the joint found has its base torque recorded. Unity's null check makes a destroyed
+    /// joint trigger a new lookup.
     /// </summary>
     public HingeJoint2D hingJoint
     {
@@ -38,9 +38,12 @@ public class Fxxker : MonoBehaviour
                         // _hingJoint is already set here, so this property access returns the
                         // cached joint without recursing.
                         this.hingJoint.connectedBody = mRb;
-                        // 为新赋值的hingJoint更新可转参数
-                        baseHingeJointMotor = hingJoint.motor.maxMotorTorque;
                     }
+                }
+                if(_hingJoint)
+                {
+                    // 为新赋值的hingJoint更新可转参数
+                    baseHingeJointMotor = hingJoint.motor.maxMotorTorque;
                 }
                 return _hingJoint;
             }
@@ -381,7 +384,7 @@ public class Fxxker : MonoBehaviour
                 }            
             }
         }
-        return false;
+        return targetPlayer != null;
     }
     #endregion
 }

@@ -82,7 +82,12 @@ public class GameLeaderBoard : MonoBehaviour
             {
                 if (list.Count <= i)
                 {
-                    break;
+                    // A row left from a departed player is blanked.
+                    if (textList.Count > i)
+                    {
+                        textList[i].SetData(null);
+                    }
+                    continue;
                 }
                 // Rows are created only when needed and reused on later refreshes.
                 if (textList.Count <= i)

@@ -215,7 +215,7 @@ public static class GameUtil
     {
         int minute = Second / 60;
         int second = Second % 60;
-        return minute != 0 ? minute + ":" + second : second.ToString();
+        return minute != 0 ? minute + ":" + second.ToString("00") : second.ToString();
     }
 
     public static void GetCopyOf(this SpriteRenderer comp, SpriteRenderer other)

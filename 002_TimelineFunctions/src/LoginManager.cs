@@ -52,6 +52,8 @@ public class LoginManager : Singleton<LoginManager>
 
     void LoginWithGoogle()
     {
+        GameServices.UserLoginSucceeded -= UserLoginSucceeded;
+        GameServices.UserLoginFailed -= UserLoginFailed;
         GameServices.UserLoginSucceeded += UserLoginSucceeded;
         GameServices.UserLoginFailed += UserLoginFailed;
         GameServices.Init();

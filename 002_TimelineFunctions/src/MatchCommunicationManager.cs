@@ -240,8 +240,8 @@ public class MatchCommunicationManager : Singleton<MatchCommunicationManager>
 
     /// <summary>
     /// The host is the smallest user id after sorting: for "b2" and "a9", "a9" becomes host.
-    /// Clients with the same player list agree without exchanging messages. This throws when
-    /// Players is empty.
+    /// Clients with the same player list agree without exchanging messages. With Players empty
+    /// there is no host.
     /// </summary>
     void ChangeHost()
     {
@@ -251,7 +251,7 @@ public class MatchCommunicationManager : Singleton<MatchCommunicationManager>
             sortUser.Add(user.UserId);
         }
         sortUser.Sort();
-        HostId = sortUser.First();
+        HostId = sortUser.FirstOrDefault();
         Debug.Log("IsHost:"+IsHost);
     }
 
@@ -412,12 +412,15 @@ public class MatchCommunicationManager : Singleton<MatchCommunicationManager>
         {
             Log("Leaving match with id: " + MatchId);
             await Socket.LeaveMatchAsync(MatchId);
+            // A finished match is not rejoined when focus returns.
+            match = null;
         }
     }
 
     /// <summary>
-    /// Returns false and stops adding at the first user id already in Players. _allPlayersAdded is
-    /// set only when the count reaches PlayerCount.
+    /// Returns false and stops adding at the first user id already in Players under another session;
+    /// one that a presence event added while the join was awaited is kept. _allPlayersAdded is set
+    /// only when the count reaches PlayerCount.
     /// </summary>
     bool AddConnectedPlayers(IMatch match)
     {
@@ -432,7 +435,7 @@ public class MatchCommunicationManager : Singleton<MatchCommunicationManager>
                     _allPlayersAdded = true;
                 }
             }
-            else
+            else if (Players.FindIndex(x => x.SessionId == user.SessionId) == -1)
             {
                 // Player with same device id is already in the game; this should not happen for production purposes
                 Debug.LogError("Two devices uses the same account, this is not allowed");

@@ -431,8 +431,8 @@ public class NakamaFxxker : MonoBehaviour
 
     private void OnDestroy()
     {
-        // scoreDisposeable is created in Start.
-        scoreDisposeable.Dispose();
+        // scoreDisposeable is created in Start, which a fighter destroyed before its first frame never ran.
+        scoreDisposeable?.Dispose();
     }
 
     void OnDestroyUnit(Unit unit)

@@ -9,6 +9,7 @@ public class NotificationsManager : Singleton<NotificationsManager>
 {
     public Action<IApiNotification> OnNotification;
     public int listLimit = 100;
+    private string cursor;
 
     void Awake()
     {
@@ -21,6 +22,7 @@ public class NotificationsManager : Singleton<NotificationsManager>
     public async Task OnLoginSucceeded()
     {
         OnNotification = notification => OnNormalNotification(notification);
+        cursor = null;
         await ListNotificationsAsync();
         if (NakamaManager.Instance.Socket != null)
         {
@@ -70,7 +72,6 @@ public class NotificationsManager : Singleton<NotificationsManager>
 
     public async Task ListNotificationsAsync()
     {
-        string cursor = null;
         int count;
         do
         {

@@ -133,7 +133,7 @@ public class ShareManager : Singleton<ShareManager>
     private IEnumerator CROneStepSharing(string message, string subject = "")
     {
         yield return new WaitForEndOfFrame();
-        Sharing.ShareScreenshot(OneStepScreenshotName, message, "");
+        Sharing.ShareScreenshot(OneStepScreenshotName, message, subject);
     }
     #endregion
 }

@@ -46,7 +46,7 @@ public class UIChangeName : MonoBehaviour {
     {
         string name = nameInput.text.Trim();
         // The name is trimmed first. An unchanged name returns with no tip and no request.
-        if (name.Equals(GameDataManager.Instance.user.DisplayName))
+        if (name.Equals(GameDataManager.Instance.user?.DisplayName))
         {
             return;
         }

@@ -122,23 +122,28 @@ public class UIGameOver : MonoBehaviour {
     public async void GameOver(int watchAd = 0) {
         // 0 by default, 1 after a revive ad. It is serialized along with the rest of gameOver.
         Singleton<GameDataManager>.Instance.gameOver.watchAd = watchAd;
-        string jsonString = JsonUtility.ToJson(Singleton<GameDataManager>.Instance.gameOver);
-        var result = await Singleton<NakamaManager>.Instance.RpcAsync(Singleton<GameDataManager>.Instance.gameName + ".game_over", jsonString);
-        gameData = JsonUtility.FromJson<GameResultData>(result.Payload);
-        // Each granted product is added to the local owned list and announced one by one.
-        if (gameData.products != null) {
-            foreach (string productId in gameData.products) {
-                Singleton<GameDataManager>.Instance.productData.products.Add(productId);
-                Singleton<UIManager>.Instance.ShowProduct(productId);
+        try {
+            string jsonString = JsonUtility.ToJson(Singleton<GameDataManager>.Instance.gameOver);
+            var result = await Singleton<NakamaManager>.Instance.RpcAsync(Singleton<GameDataManager>.Instance.gameName + ".game_over", jsonString);
+            gameData = JsonUtility.FromJson<GameResultData>(result.Payload);
+            // Each granted product is added to the local owned list and announced one by one.
+            if (gameData.products != null) {
+                foreach (string productId in gameData.products) {
+                    Singleton<GameDataManager>.Instance.productData.products.Add(productId);
+                    Singleton<UIManager>.Instance.ShowProduct(productId);
+                }
             }
-        }
-        if (gameData.gold != 0) {
-            // Added to the reactive wallet so bound labels update without another request.
-            Singleton<GameDataManager>.Instance.wallet.GoldRx.Value += gameData.gold;
+            if (gameData.gold != 0) {
+                // Added to the reactive wallet so bound labels update without another request.
+                Singleton<GameDataManager>.Instance.wallet.GoldRx.Value += gameData.gold;
+            }
+        } catch (System.Exception e) {
+            Singleton<UIManager>.Instance.ShowTips("游戏结算失败");
+            Debug.LogError(e.ToString());
         }
 
 
-        // Sent only after the game_over request has returned.
+        // Sent only after the game_over request has returned or failed.
         Doozy.Engine.GameEventMessage.SendEvent("ExitGame");
     }
 

@@ -24,10 +24,10 @@ public class UIMain : MonoBehaviour {
         print("SubscribeToText");
         // Each label is optional. A layout without it simply skips the binding.
         if (GoldText) {
-            Singleton<GameDataManager>.Instance.wallet.GoldRx.SubscribeToText(GoldText);
+            Singleton<GameDataManager>.Instance.wallet.GoldRx.SubscribeToText(GoldText).AddTo(this);
         }
         if (GemText) {
-            Singleton<GameDataManager>.Instance.wallet.GemRx.SubscribeToText(GemText);
+            Singleton<GameDataManager>.Instance.wallet.GemRx.SubscribeToText(GemText).AddTo(this);
         }
 
         UpdateModeButton();

@@ -28,12 +28,12 @@ public class UIShop : MonoBehaviour
 
         if (GoldText != null)
         {
-            Singleton<GameDataManager>.Instance.wallet.GoldRx.SubscribeToText(GoldText);
+            Singleton<GameDataManager>.Instance.wallet.GoldRx.SubscribeToText(GoldText).AddTo(this);
         }
 
         if (GemText != null)
         {
-            Singleton<GameDataManager>.Instance.wallet.GemRx.SubscribeToText(GemText);
+            Singleton<GameDataManager>.Instance.wallet.GemRx.SubscribeToText(GemText).AddTo(this);
         }
     }
 
@@ -41,7 +41,7 @@ public class UIShop : MonoBehaviour
     {
         // An owned item is used instead of bought, and the grids are rebuilt from the current data
         // afterwards.
-        if (icon.isOwned)
+        if (icon != null && icon.isOwned)
         {
             try
             {

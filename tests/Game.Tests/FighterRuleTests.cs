@@ -139,6 +139,17 @@ public class FighterRuleTests : PlayTest
         Assert.Equal(32 / scale, Find<ProCamera2DPixelPerfect>().PixelsPerUnit, 2);
     }
 
+    [Fact]
+    public void FighterWithItsOwnHingeScalesItsTorque()
+    {
+        var body = Body();
+        var hinge = body.gameObject.AddComponent<HingeJoint2D>();
+        hinge.motor = new JointMotor2D { maxMotorTorque = 1000 };
+        body.SetScale(2);
+        Player.RunFor(1.1f);
+        Assert.Equal(2000, hinge.motor.maxMotorTorque, 0);
+    }
+
     [Theory]
     [InlineData("endless")]
     [InlineData("time")]

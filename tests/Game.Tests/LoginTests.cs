@@ -63,6 +63,14 @@ public class LoginTests : GameTest
         Until(() => events.Contains("ChangeName"));
         var id = SystemInfo.deviceUniqueIdentifier;
         Assert.Equal(kind == "device" ? id : "local-" + id, ServerAccount().Ids[kind]);
+        if (kind == "google")
+        {
+            LoginManager.Instance.Logout();
+            Until(() => events.Contains("Logout"));
+            LoginManager.Instance.Login();
+            Player.RunFor(1);
+            Assert.Equal(2, events.Count(e => e == "ChangeName"));
+        }
     }
 
     [Fact]
@@ -110,8 +118,12 @@ public class LoginTests : GameTest
     [Fact]
     public void ChangeNameSavesFirstNameFreeAndChargesRename()
     {
-        Login();
         var ui = Find<UIChangeName>();
+        ui.ChangeName();
+        Until(() => Popup("Tips") != null);
+        Assert.Equal("修改名字失败", Popup("Tips"));
+        Press("Tips", 0);
+        Login();
         ui.gameObject.SetActive(false);
         ui.gameObject.SetActive(true);
         var first = ui.nameInput.text;

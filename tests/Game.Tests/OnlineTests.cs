@@ -131,6 +131,13 @@ public class OnlineTests : GameTest
                 return Server.State.Matches[match.Id].Members.All(c => c.Account.Id != me);
             }
         });
+        Player.RunFor(0.2f);
+        Player.SendApplicationMessage("OnApplicationFocus", true);
+        Player.RunFor(0.5f);
+        lock (Server.State)
+        {
+            Assert.DoesNotContain(Server.State.Matches[match.Id].Members, c => c.Account.Id == me);
+        }
     }
 
     static T RoundTrip<T>(T message) where T : MatchMessage

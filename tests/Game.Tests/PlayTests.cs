@@ -68,6 +68,8 @@ public class PlayTests : PlayTest
         Object.Destroy(Bots[0].gameObject);
         Player.Frame();
         Assert.Equal(3, Fighters.Length);
+        board.UpdateAllPlayersScore();
+        Assert.Equal("", board.textList[3].nameText.text);
         Player.RunFor(0.5f);
         Assert.Equal(3, Bots.Length);
     }
@@ -173,6 +175,15 @@ public class PlayTests : PlayTest
         Assert.Contains("character_3", GameDataManager.Instance.productData.products);
         Assert.Contains("character_3", Server.State.ReadProducts(Account, "product"));
         Assert.NotNull(Popup("Product"));
+
+        exited = false;
+        Message.AddListener(listener);
+        LoginManager.Instance.Logout();
+        Until(() => NakamaManager.Instance.Session == null);
+        over.GameOver();
+        Until(() => exited);
+        Message.RemoveListener(listener);
+        Assert.Equal("游戏结算失败", Popup("Tips"));
     }
 
     [Fact]

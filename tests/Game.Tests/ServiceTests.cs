@@ -120,7 +120,7 @@ public class ServiceTests : GameTest
         a.PublishEvent(a.GetHashCode() + "_eventAll");
         a.DisposeEvent();
         a.PublishEvent("hit", 8);
-        Assert.Equal(new[] { "a:7", "a:", "a*:" + a.GetHashCode() + "_eventAll" }, got);
+        Assert.Equal(new[] { "a:7", "a*:hit", "a*:miss", "a:", "a*:" + a.GetHashCode() + "_eventAll" }, got);
         b.DisposeEvent();
     }
 

@@ -83,6 +83,9 @@ public class SocialTests : GameTest
         Wait(() => client.AddFriendsAsync(a, null, new[] { mine.Username }));
         Login();
         Until(() => Popup("Tips") == "添加好友");
+        Player.SendApplicationMessage("OnApplicationFocus", true);
+        Player.RunFor(0.5f);
+        Assert.Single(Tips(), "添加好友");
 
         FriendManager.Instance.AddFriendAsync(b.Username);
         Until(() => Edge(mine.UserId, b.UserId) == 1 && Edge(b.UserId, mine.UserId) == 2);
@@ -94,6 +97,10 @@ public class SocialTests : GameTest
         FriendManager.Instance.BlockFriendsAsync(new[] { a.UserId }, null);
         Until(() => Edge(mine.UserId, b.UserId) == -1 && Edge(b.UserId, mine.UserId) == -1 && Edge(mine.UserId, a.UserId) == 3);
         Assert.Equal(-1, Edge(a.UserId, mine.UserId));
+        FriendManager.Instance.BlockFriendsAsync(null, new[] { b.Username });
+        Until(() => Edge(mine.UserId, b.UserId) == 3);
+        FriendManager.Instance.DeleteFriendsAsync(null, new[] { b.Username });
+        Until(() => Edge(mine.UserId, b.UserId) == -1);
 
         var log = new StringWriter();
         var console = Console.Out;
