@@ -119,8 +119,9 @@ public static class MessageBrokerExtensions
         }
 
         //接受需要处理是否是同一上级对象引发的消息广播
+        string eventAll = $"{t.GetHashCode()}_eventAll";
         messageBroker.Receive<RxEvent>()
-            .Where(a => string.Equals($"{t.GetHashCode()}_eventAll", eventName) || string.Equals($"{t.GetHashCode()}_eventAll", a.Name) || eventName == a.Name)
+            .Where(a => eventAll == eventName || eventAll == a.Name || eventName == a.Name)
             .Subscribe(callback);
     }
 
